@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace dalroTo
+{
+    public class MRUHandlerFactory
+    {
+        static Dictionary<string, MRUHandler> mrus = new Dictionary<string, MRUHandler>();
+        private static Object createLock = new Object();
+        public static Object GetMRUHandler(string SiteID, string WebPart, string User, int SSave, bool Sreadonly) 
+        {
+            string key = GetHashString(SiteID, WebPart, User, SSave, Sreadonly);
+            bool lockTaken = false;
+            try
+            {
+                Monitor.Enter(createLock, ref lockTaken);
+                    if (!mrus.ContainsKey(key))
+                    {
+                        mrus.Add(key, new MRUHandler(SiteID, WebPart, User, SSave, Sreadonly));
+                    }
+                    else
+                    {
+                        if (Static.MultipleWFE)
+                            mrus[key].Refresh();
+                    }
+            }finally
+            {
+                if (lockTaken)
+                    Monitor.Exit(createLock);
+            }
+            return mrus[key];
+        }
+        public static void RefreshAll()
+        {
+           foreach (KeyValuePair<string, MRUHandler> mrupair in mrus)
+            {
+                mrupair.Value.Refresh();
+            }
+        }
+        public static void RefreshSiteWebPart(string SiteID, string WebPart)
+        {
+            foreach (KeyValuePair<string, MRUHandler> mrupair in mrus)
+            {
+                if (mrupair.Key.StartsWith(SiteID + WebPart))
+                    mrupair.Value.Refresh();
+            }
+        }
+        private static string GetHashString(string SiteID, string WebPart, string User, int SSave, bool Sreadonly)
+        {
+            if (!string.IsNullOrEmpty(Static.GlobalMRUSiteID))
+                SiteID = Static.GlobalMRUSiteID;
+
+            if (SSave == 4 || SSave == 5)
+                WebPart = "AllWebParts";
+            if (SSave == 6)
+                WebPart = "NONE";
+
+            if (SSave == 0 || SSave == 5)
+                User = "AllUsers";
+
+            if (SSave == 6)
+                User = "NONE";
+            return SiteID + WebPart + User + Sreadonly.ToString();
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.SharePoint;
+
+namespace dalroTo
+{
+    public class FilterHandlerFactory
+    {
+        public static object GetFilterHandler(string SiteID, string WebPart, string User, int SSave, bool Sreadonly)
+        {
+            String Url = GetHashString(SiteID, WebPart, User, SSave, Sreadonly);
+            lock (createLock)
+            {
+                if (!mrus.ContainsKey(Url))
+                {
+                    mrus.Add(Url, new FilterHandler(SiteID, WebPart,  User, SSave, Sreadonly));
+                }
+                else if (Static.MultipleWFE)
+                {
+                    mrus[Url].Refresh();
+                }
+            }
+
+            return mrus[Url];
+        }
+
+        public static void RefreshAll()
+        {
+            foreach (KeyValuePair<string, FilterHandler> p in mrus)
+            {
+                p.Value.Refresh();
+
+            }
+        }
+        public static void RefreshSiteWebPart(string SiteID, string WebPart)
+        {
+            foreach (KeyValuePair<string, FilterHandler> p in mrus)
+            {
+                if (p.Key.StartsWith(SiteID + WebPart))
+                {
+                    p.Value.Refresh();
+                }
+            }
+        
+        }
+
+        private static string GetHashString(string SiteID, string WebPart, string User, int SSave, bool Sreadonly)
+        {
+            string Url;
+            if (!string.IsNullOrEmpty(Static.GlobalFilterSiteID))
+            {
+                Url = Static.GlobalFilterSiteID;
+            }
+            else
+            {
+                Url = SiteID;
+            }
+
+            string WPart = WebPart;
+            if (SSave == 4 || SSave == 5)
+            {
+                WPart = "AllWebParts";
+            }
+            if (SSave == 6)
+            {
+                WPart = "NONE";
+            }
+            
+            string UserW = User;
+            if (SSave == 0 || SSave == 5)
+            {
+                UserW = "AllUsers";
+
+            }
+            if (SSave == 6)
+            {
+                UserW = "NONE";
+            }
+
+            return Url + WPart + UserW + Sreadonly.ToString();
+
+        }
+
+        private static Dictionary<string, FilterHandler> mrus = new Dictionary<string, FilterHandler>();
+        private static object createLock = new object();
+    }
+}
