@@ -145,7 +145,9 @@ namespace License_Manager
             }
             url = LicenseClient.ServerAddress + LicenseClient.PurchaseAddress + url;
             Clipboard.SetDataObject(url);
-            System.Diagnostics.Process.Start(url);
+            // Mono's shell execute no longer hands URLs to xdg-open: call the desktop's opener on Unix
+            if (Environment.OSVersion.Platform == PlatformID.Unix) System.Diagnostics.Process.Start("xdg-open", url);
+            else System.Diagnostics.Process.Start(url);
         }
 
         private void lvLicenses_ItemSelectionChanged(object sender, ListViewItemSelectionChangedEventArgs e)

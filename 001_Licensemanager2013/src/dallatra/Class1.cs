@@ -3,7 +3,7 @@ using License_Manager;
 
 class LicenseClient
 {
-    public static string ServerAddress = @"http://license-manager.example";
+    public static string ServerAddress = System.Configuration.ConfigurationManager.AppSettings["LicenseServer"] ?? @"http://license-manager.example";
 
     public static string ServicePath = "/services/client/getkey";
     public static string PurchaseAddress = @"/client/license/";
