@@ -232,7 +232,7 @@ namespace dalroTo
 				}
 				else
 				{
-					s = s + ";" + item;
+					s = s + (char)26 + item;
 				}
 			}
 			return s;

@@ -22,6 +22,69 @@ namespace Microsoft.SharePoint.Administration
 
     public class SPServerCollection : List<SPServer> { }
 
+    public enum SPUrlZone { Default = 0 }
+
+    // A user of the farm file: login, password (HTTP Basic) and rights
+    internal class SPFarmUser
+    {
+        public readonly string Login, Password;
+        public readonly Microsoft.SharePoint.SPBasePermissions Rights;
+
+        public SPFarmUser(XElement e)
+        {
+            Login = (string)e.Attribute("Login");
+            Password = (string)e.Attribute("Password") ?? "";
+            Rights = (Microsoft.SharePoint.SPBasePermissions)Enum.Parse(typeof(Microsoft.SharePoint.SPBasePermissions), (string)e.Attribute("Rights") ?? "0");
+        }
+    }
+
+    public class SPWebService
+    {
+        internal SPWebService(SPFarm farm) { WebApplications = farm.WebApplicationsInternal; }
+        public IEnumerable<SPWebApplication> WebApplications { get; private set; }
+    }
+
+    // The farm's content service: one, holding every web application
+    public class SPWebServiceCollection : IEnumerable<SPWebService>
+    {
+        readonly SPWebService service;
+        public SPWebServiceCollection(SPFarm farm) { service = new SPWebService(farm); }
+        public IEnumerator<SPWebService> GetEnumerator() { yield return service; }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public class SPWebApplication
+    {
+        internal readonly List<Microsoft.SharePoint.SiteData> SiteData = new List<Microsoft.SharePoint.SiteData>();
+
+        internal SPWebApplication(XElement e)
+        {
+            Id = new Guid((string)e.Attribute("Id"));
+            Url = (string)e.Attribute("Url");
+            foreach (XElement p in e.Elements("Property"))
+                Properties[(string)p.Attribute("Key")] = (string)p.Attribute("Value");
+            foreach (XElement s in e.Elements("Site"))
+                SiteData.Add(new Microsoft.SharePoint.SiteData(this, s));
+        }
+
+        public Guid Id { get; private set; }
+        internal string Url { get; private set; }
+        public Hashtable Properties { get; } = new Hashtable();
+        public SPSiteCollection Sites { get { return new SPSiteCollection(this); } }
+    }
+
+    public class SPSiteCollection : IEnumerable<Microsoft.SharePoint.SPSite>
+    {
+        readonly SPWebApplication app;
+        internal SPSiteCollection(SPWebApplication app) { this.app = app; }
+        public int Count { get { return app.SiteData.Count; } }
+        public IEnumerator<Microsoft.SharePoint.SPSite> GetEnumerator()
+        {
+            return app.SiteData.Select(d => new Microsoft.SharePoint.SPSite(d)).GetEnumerator();
+        }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
     public class SPFarm
     {
         static SPFarm loaded;
@@ -55,7 +118,14 @@ namespace Microsoft.SharePoint.Administration
                 Servers.Add(new SPServer { Name = (string)s.Attribute("Name"), Role = (SPServerRole)Enum.Parse(typeof(SPServerRole), (string)s.Attribute("Role")) });
             foreach (XElement p in Root.Elements("Property"))
                 Properties[(string)p.Attribute("Key")] = (string)p.Attribute("Value");
+            foreach (XElement u in Root.Elements("User"))
+                Users[(string)u.Attribute("Login")] = new SPFarmUser(u);
+            foreach (XElement a in Root.Elements("WebApplication"))
+                WebApplicationsInternal.Add(new SPWebApplication(a));
         }
+
+        internal readonly List<SPWebApplication> WebApplicationsInternal = new List<SPWebApplication>();
+        internal readonly Dictionary<string, SPFarmUser> Users = new Dictionary<string, SPFarmUser>();
 
         public Guid Id { get; private set; }
         public SPServerCollection Servers { get; } = new SPServerCollection();

@@ -1230,7 +1230,7 @@ namespace dalroTo
                         definition.Class = ClassEvent;
                         definition.Assembly = this.GetType().Assembly.FullName;
                         definition.SequenceNumber = 5001;
-                        definition.Type = SPEventReceiverType.ItemDeleted;
+                        definition.Type = SPEventReceiverType.ItemAdded;
                         definition.Update();
                         ElevatedWeb.AllowUnsafeUpdates = false;
                     }

@@ -2,7 +2,6 @@ using System;
 using System.Net.Sockets;
 using System.Runtime.Serialization.Json;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Utilities;
 using System.Web;
 using System.Web.UI;
@@ -11,9 +10,6 @@ using System.Xml.Serialization;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Navigation;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Publishing.Administration;
-using Microsoft.Web.CommandUI;
-using Microsoft.SharePoint.Administration.Claims;
 using selveLix;
 using System.Reflection;
 
@@ -388,6 +384,20 @@ namespace dalroTo
                 d = 1;
 
             return d;
+        }
+
+        // The url of a tree node's link: the quoted argument of a javascript: link, else the link;
+        // serverRelative drops the scheme and host of an absolute url
+        public static string ParseURLfromNode(string navigateUrl, bool serverRelative)
+        {
+            string url = navigateUrl;
+            int start = url.IndexOf('\'');
+            if (url.StartsWith("javascript:") && start > -1)
+                url = url.Substring(start + 1, url.IndexOf('\'', start + 1) - start - 1);
+            int host = url.IndexOf("://");
+            if (serverRelative && host > -1)
+                url = url.Substring(url.IndexOf('/', host + 3) > -1 ? url.IndexOf('/', host + 3) : url.Length);
+            return url;
         }
     }
 }

@@ -112,10 +112,10 @@ namespace dalroTo
             return ret;
         }
 
-        public static LiteralControl SettingsLine(int height)
+        public static LiteralControl SettingsLine(bool line)
         {
             LiteralControl ret = new LiteralControl();
-            ret.Text += "<tr><td class=\"ms-sectionline\" height=\"" + height + "\" colspan=\"2\"><IMG SRC=\"/_layouts/15/images/blank.gif\" width=1 height=1 alt=\"\"></td></tr>";
+            ret.Text += "<tr><td class=\"ms-sectionline\" height=\"" + (line ? 1 : 0) + "\" colspan=\"2\"><IMG SRC=\"/_layouts/15/images/blank.gif\" width=1 height=1 alt=\"\"></td></tr>";
             return ret;
         }
 

@@ -1,6 +1,5 @@
 using selveLix;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.WebControls;
 using System;
 using System.Collections.Generic;
@@ -215,7 +214,7 @@ namespace dalroTo
             try
             {
                 NoCache();
-                selveLix.WebGlobalPortalNodes gpn = new selveLix.WebGlobalPortalNodes();
+                WebGlobalPortalNodes gpn = new WebGlobalPortalNodes();
                 gpn.Init();
                 return gpn.pnodes;
             }

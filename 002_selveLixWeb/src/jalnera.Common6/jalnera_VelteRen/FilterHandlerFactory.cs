@@ -57,22 +57,22 @@ namespace dalroTo
             }
 
             string WPart = WebPart;
-            if (SSave == 4 || SSave == 5)
+            if (SSave == 2 || SSave == 3)
             {
                 WPart = "AllWebParts";
             }
-            if (SSave == 6)
+            if (SSave == 4)
             {
                 WPart = "NONE";
             }
             
             string UserW = User;
-            if (SSave == 0 || SSave == 5)
+            if (SSave == 1 || SSave == 3)
             {
                 UserW = "AllUsers";
 
             }
-            if (SSave == 6)
+            if (SSave == 4)
             {
                 UserW = "NONE";
             }

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Client;
 using System.Web.UI.WebControls;
 using System.Web.UI;
 

@@ -1,5 +1,4 @@
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.Utilities;
 using System;
 using System.Collections.Generic;
@@ -297,7 +296,7 @@ namespace dalroTo
 						receiverDef.Class = receiverName;
 						receiverDef.Assembly = this.GetType().Assembly.FullName;
 						receiverDef.SequenceNumber = 10001;
-						receiverDef.Type = SPEventReceiverType.ItemUpdating;
+						receiverDef.Type = SPEventReceiverType.ItemUpdated;
 						receiverDef.Update();
 						ElevatedWeb.AllowUnsafeUpdates = false;
 					}

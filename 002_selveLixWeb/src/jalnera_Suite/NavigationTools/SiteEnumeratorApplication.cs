@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.Publishing;
 using System.Security.Cryptography;
-using Microsoft.SharePoint.Security;
 
 namespace selveLix
 {

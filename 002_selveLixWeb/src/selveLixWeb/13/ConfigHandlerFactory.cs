@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Workflow;
 
 namespace dalroTo
 {

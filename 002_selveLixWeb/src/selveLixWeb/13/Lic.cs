@@ -35,5 +35,6 @@ namespace dalroTo
         public string issued { set; get; }
         public string until { set; get; }
         public string expires { set; get; }
+        public string result { set; get; }
     }
 }

@@ -215,7 +215,7 @@ namespace dalroTo.ControlTemplates
 
             res = new Res();
 
-            configh = ConfigHandlerFactory.GetConfigHandler(SPControl.GetContextWeb(this.Context).Site.ID.ToString(), WpID);
+            configh = (ConfigHandler)ConfigHandlerFactory.GetConfigHandler(SPControl.GetContextWeb(this.Context).Site.ID.ToString(), WpID);
 
             CssRegistration.Register("layouts.css");
 
@@ -249,7 +249,7 @@ namespace dalroTo.ControlTemplates
 
         public void lbContext_SelectedIndexChanged(object sender, EventArgs e)
         {
-            configh = ConfigHandlerFactory.GetConfigHandler(SPControl.GetContextWeb(this.Context).Site.ID.ToString(), WpID, lbContext.SelectedValue);
+            configh = (ConfigHandler)ConfigHandlerFactory.GetConfigHandler(SPControl.GetContextWeb(this.Context).Site.ID.ToString(), WpID, lbContext.SelectedValue);
 
             configh.Context = lbContext.SelectedValue;
 
@@ -326,61 +326,61 @@ namespace dalroTo.ControlTemplates
         // STATE CACHE MAINTENANCE
         public void lbStateMaintenance_Click(object sender, EventArgs e)
         {
-            MRUHandlerFactory.GetMRUHandler(
+            ((MRUHandler)MRUHandlerFactory.GetMRUHandler(
                     SPControl.GetContextWeb(this.Context).Site.ID.ToString(),
                     WpID,
                     "",
                     0, false
-                ).ClearAll();
+                )).ClearAll();
         }
         public void lbStateMaintenanceGlobal_Click(object sender, EventArgs e)
         {
-            MRUHandlerFactory.GetMRUHandler(
+            ((MRUHandler)MRUHandlerFactory.GetMRUHandler(
                         SPControl.GetContextWeb(this.Context).Site.ID.ToString(),
                         "AllWebParts",
                         "",
                         0, false
-                    ).ClearAll();
+                    )).ClearAll();
         }
 
         // FILTER CACHE MAINTENANCE
         public void lbFilterMaintenance_Click(object sender, EventArgs e)
         {
-            FilterHandlerFactory.GetFilterHandler(
+            ((FilterHandler)FilterHandlerFactory.GetFilterHandler(
                     SPControl.GetContextWeb(this.Context).Site.ID.ToString(),
                     WpID,
                     "",
                     0, false
-                ).ClearAll();
+                )).ClearAll();
         }
         public void lbFilterMaintenanceGlobal_Click(object sender, EventArgs e)
         {
-            FilterHandlerFactory.GetFilterHandler(
+            ((FilterHandler)FilterHandlerFactory.GetFilterHandler(
                         SPControl.GetContextWeb(this.Context).Site.ID.ToString(),
                         "AllWebParts",
                         "",
                         0, false
-                    ).ClearAll();
+                    )).ClearAll();
         }
 
         // SORT CACHE MAINTENANCE
         public void lbSortMaintenance_Click(object sender, EventArgs e)
         {
-            SortHandlerFactory.GetSortHandler(
+            ((SortHandler)SortHandlerFactory.GetSortHandler(
                     SPControl.GetContextWeb(this.Context).Site.ID.ToString(),
                     WpID,
                     "",
                     0, false
-                ).ClearAll();
+                )).ClearAll();
         }
         public void lbSortMaintenanceGlobal_Click(object sender, EventArgs e)
         {
-            SortHandlerFactory.GetSortHandler(
+            ((SortHandler)SortHandlerFactory.GetSortHandler(
                         SPControl.GetContextWeb(this.Context).Site.ID.ToString(),
                         "AllWebParts",
                         "",
                         0, false
-                    ).ClearAll();
+                    )).ClearAll();
         }
 
         #endregion
@@ -1756,7 +1756,7 @@ namespace dalroTo.ControlTemplates
         protected void SaveTheProperties()
         {
                 // Load Configuration Handler
-                configh = ConfigHandlerFactory.GetConfigHandler(SPControl.GetContextWeb(this.Context).Site.ID.ToString(), WpID, lbContext.SelectedValue);
+                configh = (ConfigHandler)ConfigHandlerFactory.GetConfigHandler(SPControl.GetContextWeb(this.Context).Site.ID.ToString(), WpID, lbContext.SelectedValue);
 
                 //$# Page1
 

@@ -51,15 +51,15 @@ namespace dalroTo
             if (!string.IsNullOrEmpty(Static.GlobalMRUSiteID))
                 SiteID = Static.GlobalMRUSiteID;
 
-            if (SSave == 4 || SSave == 5)
+            if (SSave == 2 || SSave == 3)
                 WebPart = "AllWebParts";
-            if (SSave == 6)
+            if (SSave == 4)
                 WebPart = "NONE";
 
-            if (SSave == 0 || SSave == 5)
+            if (SSave == 1 || SSave == 3)
                 User = "AllUsers";
 
-            if (SSave == 6)
+            if (SSave == 4)
                 User = "NONE";
             return SiteID + WebPart + User + Sreadonly.ToString();
         }

@@ -260,7 +260,7 @@ namespace dalroTo
             {
                 Monitor.Enter(rwLock, ref lockTaken);
                 Clicked = GetData(key);
-                if (!String.IsNullOrEmpty(Clicked)) list.InsertRange(0, Clicked.Split(new char[] { ']' }));
+                if (!String.IsNullOrEmpty(Clicked)) list.InsertRange(0, Clicked.Split(new char[] { '/' }));
             }
             finally
             {
@@ -367,7 +367,7 @@ namespace dalroTo
                         event_definition.Class = className;
                         event_definition.Assembly = this.GetType().Assembly.FullName;
                         event_definition.SequenceNumber = 15001;
-                        event_definition.Type = SPEventReceiverType.ItemDeleting;
+                        event_definition.Type = SPEventReceiverType.ItemUpdated;
                         event_definition.Update();
                         ElevatedWeb.AllowUnsafeUpdates = false;
                     }

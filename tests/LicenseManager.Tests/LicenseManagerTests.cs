@@ -10,7 +10,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-namespace jalnera.Tests.LicenseManager
+namespace LicenseManager.Tests
 {
     // Starts the licence server stand-in (stubs/LicenseServer) where the test config points LicenseClient
     public class LicenseServerFixture : IDisposable
