@@ -170,7 +170,7 @@ namespace dalroTo
 		{
 			if (!cachedwebs.ContainsKey(IDs))
 			{
-				cachedwebs.Add(IDs, GetCachedSite(IDs.Substring(0, 36)).OpenWeb(new Guid(IDs.Substring(36, 36))));
+				cachedwebs.Add(IDs, GetCachedSite(IDs.Substring(0, 32)).OpenWeb(new Guid(IDs.Substring(32, 32))));
 			}
 			return cachedwebs[IDs];
 		}

@@ -94,7 +94,19 @@ namespace Microsoft.SharePoint
             return new SPListItem(this, folder);
         }
 
+        // Changing items needs the right to edit them, unless the code runs elevated
+        static void CheckEdit()
+        {
+            if ((SPUserRights.Current & SPBasePermissions.EditListItems) == 0) throw new UnauthorizedAccessException("Access denied");
+        }
+
         internal void Store(SPListItem item)
+        {
+            CheckEdit();
+            Save(item);
+        }
+
+        internal void Save(SPListItem item)
         {
             bool added = item.ID == 0;
             if (added)
@@ -105,7 +117,11 @@ namespace Microsoft.SharePoint
             EventReceivers.Fire(added ? SPEventReceiverType.ItemAdded : SPEventReceiverType.ItemUpdated, item);
         }
 
-        internal void Remove(SPListItem item) { items.Remove(item); }
+        internal void Remove(SPListItem item)
+        {
+            CheckEdit();
+            items.Remove(item);
+        }
     }
 
     public class SPField
@@ -283,16 +299,16 @@ namespace Microsoft.SharePoint
                         item.Folder = folder;
                         item.FileSystemObjectType = SPFileSystemObjectType.Folder;
                         subFolders.Add(folder);
-                        list.Store(item);
+                        list.Save(item);
                         folder.Load(c);
                         break;
                     case "File":
                         item.File = new SPFile { Name = name, ServerRelativeUrl = path, UniqueId = item.UniqueId, Item = item };
                         files.Add(item.File);
-                        list.Store(item);
+                        list.Save(item);
                         break;
                     case "Item":
-                        list.Store(item);
+                        list.Save(item);
                         break;
                 }
             }

@@ -675,7 +675,7 @@ namespace dalroTo
                     CommonTools = co,
                     ProviderInternalObject = e.NodeResponse.ProviderInternalObject
                 };
-                if (e.NodeResponse.Node.id.StartsWith("W") && e.Request.Ids[e.Request.Ids.Count - 1].StartsWith("S"))
+                if ((e.NodeResponse.Node.id.StartsWith("W") || e.NodeResponse.Node.id.StartsWith("F")) && e.Request.Ids[e.Request.Ids.Count - 1].StartsWith("S"))
                 {
                     nodesr2.Ids.Add(e.Request.Ids[e.Request.Ids.Count - 1]);
                 }

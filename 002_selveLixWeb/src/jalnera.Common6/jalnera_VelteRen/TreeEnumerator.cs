@@ -147,12 +147,13 @@ namespace selveLix
                             fnexpand = "F" + fnexpand;
 
                             string snexpand = tex.Substring(tex.IndexOf(":") + 1);
-                            string spiexpand = new Guid(snexpand.Substring(1, snexpand.IndexOf(":"))).ToString("N");
+                            string spiexpand = new Guid(snexpand.Substring(1, snexpand.IndexOf(":") - 1)).ToString("N");
                             string siexpand = "S" + selectedSite.ID.ToString("N") + spiexpand;
 
 
                             NodesRequest sitenreq = new NodesRequest() { Ids = new List<string>() { fnexpand, siexpand }, StartIndex = 1, MaxItems = -1, TreeDepth = Request.TreeDepth, CommonTools = Context };
-                            folderfileenumerator.test = true;
+                            folderfileenumerator = new jalneraFolderFileEnumerator() { SiteCache = Context, Config = new NodesConfig() { CommonSettings = Context } };
+                            folderfileenumerator.SiteNodeEvent += new EventHandler<SiteNodeEventArgs>(sites_SiteNodeEvent);
                             folderfileenumerator.GetNodes(sitenreq);
                             
                             folderfileenumerator.Cleanup();
@@ -204,7 +205,7 @@ namespace selveLix
                     
                     else
                     {
-                        if (Request.Ids.Count > 1)
+                        if (Request.Ids.Count > 0)
                         {
                             if (Request.ProviderInternalObject == null)
                             {
@@ -470,7 +471,7 @@ namespace selveLix
                          {
                              string texstest = d1.Path.Substring(d1.Path.IndexOf(":") + 1);
                              string texstest2 = texstest.Substring(texstest.IndexOf(":") + 1);
-                             string webiidtest = (new Guid(texstest2.Substring(1, texstest2.IndexOf(":")))).ToString("N");
+                             string webiidtest = (new Guid(texstest2.Substring(1, texstest2.IndexOf(":") - 1))).ToString("N");
 
                              string siteidtest = "S" + selectedSite.ID.ToString("N") + webiidtest;
                              folderfileenumerator = new jalneraFolderFileEnumerator() { SiteCache = Context, test = false };
@@ -503,7 +504,7 @@ namespace selveLix
 
                             if (texmight.StartsWith("WebNode"))
                             {
-                                haschildren = false;
+                                haschildren = true;
                                 break;
                             }
                         }

@@ -80,7 +80,7 @@ namespace selveLix
                 {
                     try
                     {
-                        var sstart = co.configh.ExcludeFilterURL.Substring(22);
+                        var sstart = co.configh.ExcludeFilterURL.Substring(7);
                         var Regex = new System.Text.RegularExpressions.Regex(sstart, RegexOptions.Multiline);
                         if (Regex.IsMatch(url))
                         {
@@ -107,7 +107,7 @@ namespace selveLix
                 {
                     try
                     {
-                        var sstart = co.configh.ExcludeFilter.Substring(22);
+                        var sstart = co.configh.ExcludeFilter.Substring(7);
                         var Regex = new System.Text.RegularExpressions.Regex(sstart, RegexOptions.Multiline);
                         if (Regex.IsMatch(init.title))
                         {

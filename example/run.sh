@@ -1,0 +1,67 @@
+#!/usr/bin/env bash
+# Lays the built product out as SharePoint deploys it (bin, /_vti_bin/jalneraNav, /_layouts/15/jalneraNav,
+# /_controltemplates/15/jalneraNav, under every web of the farm) and serves it with mono-fastcgi-server4
+# behind nginx on http://127.0.0.1:8480/. Needs `dotnet build jalnera.slnx` first.
+# Usage: example/run.sh [folder]   (default example/site); stop with: kill $(cat <folder>/pids)
+set -euo pipefail
+here=$(cd "$(dirname "$0")" && pwd)
+top=$(dirname "$here")
+site=$(mkdir -p "${1:-$here/site}" && cd "${1:-$here/site}" && pwd)
+src=$top/002_selveLixWeb/src
+
+[ -f "$site/pids" ] && kill $(cat "$site/pids") 2>/dev/null || true
+rm -rf "${site:?}"/* && mkdir -p "$site/bin" "$site/_vti_bin/jalneraNav" "$site/_layouts/15/jalneraNav" "$site/_controltemplates/15/jalneraNav" "$site/logs"
+cp "$top"/002_selveLixWeb/bin/Debug/*.dll "$here"/ExampleSiteEnumerator/bin/Debug/ExampleSiteEnumerator.dll "$site/bin/"
+cp "$src"/ISAPI/jalneraNav/* "$site/_vti_bin/jalneraNav/"
+cp "$here/web.config" "$here/farm.xml" "$site/"
+
+# SharePoint serves its system folders below every web: link them there
+python3 - "$site" "$here/farm.xml" <<'PY'
+import os, sys, xml.etree.ElementTree as ET
+site, farm = sys.argv[1], sys.argv[2]
+def webs(e, path):
+    for w in e.findall('Web'):
+        p = path if w is e.find('Web') and e.tag == 'Site' else path.rstrip('/') + '/' + w.get('Url', '')
+        yield p
+        yield from webs(w, p)
+for s in ET.parse(farm).getroot().iter('Site'):
+    for p in webs(s, s.get('Url')):
+        if p.strip('/') == '': continue
+        d = os.path.join(site, p.strip('/'))
+        os.makedirs(d, exist_ok=True)
+        for f in ('_vti_bin', '_layouts', '_controltemplates'):
+            os.symlink(os.path.join(site, f), os.path.join(d, f))
+PY
+
+cat > "$site/nginx.conf" <<NGINX
+worker_processes 1;
+pid $site/nginx.pid;
+error_log $site/logs/nginx-error.log;
+events { worker_connections 64; }
+http {
+  include /etc/nginx/mime.types;
+  access_log $site/logs/nginx-access.log;
+  client_body_temp_path $site/logs; fastcgi_temp_path $site/logs; proxy_temp_path $site/logs; uwsgi_temp_path $site/logs; scgi_temp_path $site/logs;
+  server {
+    listen 127.0.0.1:8480;
+    server_name 127.0.0.1 localhost;
+    root $site;
+    location ~* \.(js|css|png|gif|jpg)\$ { try_files \$uri =404; }
+    location / {
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param PATH_INFO "";
+      fastcgi_param SERVER_NAME \$host;
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+      fastcgi_pass 127.0.0.1:9480;
+    }
+  }
+}
+NGINX
+
+cd "$site"
+fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:9480 > "$site/logs/fastcgi.log" 2>&1 &
+echo $! > "$site/pids"
+nginx -c "$site/nginx.conf"
+sleep 1
+cat "$site/nginx.pid" >> "$site/pids"
+echo "http://127.0.0.1:8480/"
