@@ -59,7 +59,7 @@ http {
 NGINX
 
 cd "$site"
-fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:9480 > "$site/logs/fastcgi.log" 2>&1 &
+SHAREPOINT_FARM_FILE="$site/farm.xml" fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:9480 > "$site/logs/fastcgi.log" 2>&1 &
 echo $! > "$site/pids"
 nginx -c "$site/nginx.conf"
 sleep 1
