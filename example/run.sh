@@ -12,8 +12,10 @@ src=$top/002_selveLixWeb/src
 [ -f "$site/pids" ] && kill $(cat "$site/pids") 2>/dev/null || true
 rm -rf "${site:?}"/* && mkdir -p "$site/bin" "$site/_vti_bin/jalneraNav" "$site/_layouts/15/jalneraNav" "$site/_controltemplates/15/jalneraNav" "$site/logs"
 cp "$top"/002_selveLixWeb/bin/Debug/*.dll "$here"/ExampleSiteEnumerator/bin/Debug/ExampleSiteEnumerator.dll "$site/bin/"
-cp "$src"/ISAPI/jalneraNav/* "$site/_vti_bin/jalneraNav/"
-cp "$here/web.config" "$here/farm.xml" "$site/"
+cp -r "$src"/ISAPI/jalneraNav/. "$site/_vti_bin/jalneraNav/"
+cp -r "$src"/TEMPLATE/LAYOUTS/jalneraNav/. "$site/_layouts/15/jalneraNav/"
+cp -r "$src"/TEMPLATE/CONTROLTEMPLATES/jalneraNav/. "$site/_controltemplates/15/jalneraNav/"
+cp "$here/web.config" "$here/farm.xml" "$here/default.aspx" "$site/"
 
 # SharePoint serves its system folders below every web: link them there
 python3 - "$site" "$here/farm.xml" <<'PY'

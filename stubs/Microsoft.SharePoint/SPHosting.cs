@@ -1,5 +1,5 @@
 // Stand-in for what SharePoint's web host does for each request: the user from HTTP Basic authentication
-// against the farm file's users (Microsoft.SharePoint.ApplicationRuntime.SPRequestModule), and the
+// against the farm file's users, without anonymous access (Microsoft.SharePoint.ApplicationRuntime.SPRequestModule), and the
 // service host factory of /_vti_bin services, which gives WCF calls the request's HttpContext
 // (Microsoft.SharePoint.Client.Services.MultipleBaseAddressWebServiceHostFactory).
 using System;
@@ -33,15 +33,16 @@ namespace Microsoft.SharePoint.ApplicationRuntime
                     SPFarm farm = SPFarm.Local;
                     SPFarmUser user;
                     if (farm != null && farm.Users.TryGetValue(pair[0], out user) && user.Password == pair[1]) login = user.Login;
-                    else
-                    {
-                        context.Response.StatusCode = 401;
-                        context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"SharePoint\"");
-                        application.CompleteRequest();
-                        return;
-                    }
                 }
-                context.User = new GenericPrincipal(new GenericIdentity(login, login == "" ? "" : "Basic"), new string[0]);
+                if (login == "")
+                {
+                    // No anonymous access: ask for credentials
+                    context.Response.StatusCode = 401;
+                    context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"SharePoint\"");
+                    application.CompleteRequest();
+                    return;
+                }
+                context.User = new GenericPrincipal(new GenericIdentity(login, "Basic"), new string[0]);
             };
         }
 

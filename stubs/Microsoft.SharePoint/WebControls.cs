@@ -210,20 +210,9 @@ namespace Microsoft.SharePoint.WebControls
         public void MakeTabAvailable(string tabId) { }
     }
 
-    // The base of _layouts pages that need no rights of their own
+    // The base of _layouts pages that need no rights of their own (the request module admits no anonymous user)
     public class UnsecuredLayoutsPageBase : Page
     {
         protected virtual bool AllowAnonymousAccess { get { return false; } }
-
-        protected override void OnPreInit(EventArgs e)
-        {
-            base.OnPreInit(e);
-            if (!AllowAnonymousAccess && String.IsNullOrEmpty(Context.User == null ? null : Context.User.Identity.Name))
-            {
-                Response.StatusCode = 401;
-                Response.AddHeader("WWW-Authenticate", "Basic realm=\"SharePoint\"");
-                Response.End();
-            }
-        }
     }
 }

@@ -12,15 +12,19 @@ namespace Microsoft.SharePoint.WebPartPages
     {
         public bool UseDefaultStyles { get; set; }
 
+        // Mono's WebPart does not implement its direction
+        public override System.Web.UI.WebControls.ContentDirection Direction { get; set; }
+
         // The menu of the web part's verbs; SharePoint's own items first
         public Menu WebPartMenu { get; private set; }
 
         public virtual void CreateWebPartMenu()
         {
             WebPartMenu = new Menu();
-            WebPartMenu.MenuItems.Add(new MenuItem("Minimize", "") { ID = "MSOMenu_Minimize" });
-            WebPartMenu.MenuItems.Add(new MenuItem("Close", "") { ID = "MSOMenu_Close" });
-            WebPartMenu.MenuItems.Add(new MenuItem("Edit Web Part", "") { ID = "MSOMenu_Edit" });
+            WebPartMenu.MenuItems.Add(new MenuItem("Edit Web Part", "javascript:void(0)") { ID = "MSOMenu_Edit" });
+            SPWebPartManager manager = Parent as SPWebPartManager;
+            if (manager != null)
+                WebPartMenu.MenuItems.Add(new MenuItem("Delete", Page.ClientScript.GetPostBackClientHyperlink(manager, "delete:" + ID)) { ID = "MSOMenu_Delete" });
         }
     }
 
@@ -50,15 +54,34 @@ namespace Microsoft.SharePoint.WebPartPages
         public MenuItem ItemFromID(string id) { return this.FirstOrDefault(i => i.ID == id); }
     }
 
-    // Holds the page's web parts; deleting one raises WebPartDeleted
-    public class SPWebPartManager : Control
+    // Holds the page's web parts and renders each in its chrome: title and menu of verbs.
+    // The menu's Delete posts back and deletes the web part, which raises WebPartDeleted.
+    public class SPWebPartManager : Control, IPostBackEventHandler
     {
         public event WebPartEventHandler WebPartDeleted;
 
-        public void DeleteWebPart(System.Web.UI.WebControls.WebParts.WebPart webPart)
+        public void RaisePostBackEvent(string eventArgument)
         {
+            WebPart webPart = Controls.OfType<WebPart>().FirstOrDefault(w => "delete:" + w.ID == eventArgument);
+            if (webPart == null) return;
             Controls.Remove(webPart);
             if (WebPartDeleted != null) WebPartDeleted(this, new WebPartEventArgs(webPart));
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            foreach (Control control in Controls)
+            {
+                WebPart webPart = control as WebPart;
+                if (webPart == null) { control.RenderControl(writer); continue; }
+                webPart.CreateWebPartMenu();
+                writer.Write("<div class=\"ms-webpart-chrome\"><div class=\"ms-webpart-chrome-title\">" + System.Web.HttpUtility.HtmlEncode(webPart.Title) + "</div><ul class=\"ms-wpmenu\">");
+                foreach (MenuItem item in webPart.WebPartMenu.MenuItems.Where(i => i.Visible))
+                    writer.Write("<li id=\"" + item.ID + "\"><a href=\"" + System.Web.HttpUtility.HtmlAttributeEncode(item.ClientEvent) + "\">" + System.Web.HttpUtility.HtmlEncode(item.Text) + "</a></li>");
+                writer.Write("</ul>");
+                webPart.RenderControl(writer);
+                writer.Write("</div>");
+            }
         }
     }
 }

@@ -62,7 +62,7 @@ namespace dalroTo
             else
                 licensenok = true;
 
-            ChildControlsCreater.CreateControlsNOUPDATEPANEL(this.Page, System.Guid.NewGuid().ToString().Substring(0, 7), this.Controls, this.ID, licensenok);
+            ChildControlsCreater.CreateControlsNOUPDATEPANEL(this.Page, SPContext.Current.Web.Url, this.Controls, this.ID, licensenok);
         }
 
         public override void CreateWebPartMenu()
