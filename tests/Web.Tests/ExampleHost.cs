@@ -14,6 +14,9 @@ using Xunit;
 
 namespace Web.Tests
 {
+    [CollectionDefinition("Example host")]
+    public class ExampleHostCollection : ICollectionFixture<ExampleHost> { }
+
     // The example host (example/run.sh): the product laid out as SharePoint deploys it, on http://127.0.0.1:8480/
     public class ExampleHost : IDisposable
     {
@@ -56,6 +59,47 @@ namespace Web.Tests
             {
                 client.Headers[HttpRequestHeader.ContentType] = "application/json";
                 return client.UploadString(Url + "/_vti_bin/jalneraNav/TreeViewService.svc/" + call, json);
+            }
+        }
+
+        // A page of the example, as a user
+        public static string Page(string user, string path)
+        {
+            using (WebClient client = Client(user))
+                return client.DownloadString(Url + path);
+        }
+
+        // A postback of a page's form with its fields as the page gave them, some changed; async for an update panel
+        public static string PostBack(string user, string path, string target, string argument, params string[] changes)
+        {
+            var fields = new System.Collections.Specialized.NameValueCollection();
+            string html = Page(user, path);
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(html, "<input[^>]*type=\"(hidden|text)\"[^>]*name=\"([^\"]*)\"[^>]*value=\"([^\"]*)\""))
+                fields[m.Groups[2].Value] = WebUtility.HtmlDecode(m.Groups[3].Value);
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(html, "<select name=\"([^\"]*)\"[^>]*>(.*?)</select>", System.Text.RegularExpressions.RegexOptions.Singleline))
+            {
+                var selected = System.Text.RegularExpressions.Regex.Match(m.Groups[2].Value, "<option selected=\"selected\" value=\"([^\"]*)\"");
+                var first = System.Text.RegularExpressions.Regex.Match(m.Groups[2].Value, "<option[^>]* value=\"([^\"]*)\"");
+                fields[m.Groups[1].Value] = WebUtility.HtmlDecode(selected.Success ? selected.Groups[1].Value : first.Groups[1].Value);
+            }
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(html, "<input[^>]*type=\"checkbox\"[^>]*name=\"([^\"]*)\"[^>]*checked=\"checked\""))
+                fields[m.Groups[1].Value] = "on";
+            foreach (string change in changes)
+            {
+                string[] pair = change.Split(new[] { '=' }, 2);
+                if (pair[1] == "") fields.Remove(pair[0]); else fields[pair[0]] = pair[1];
+            }
+            fields["__EVENTTARGET"] = target;
+            fields["__EVENTARGUMENT"] = argument;
+            using (WebClient client = Client(user))
+            {
+                if (target.EndsWith("UpdatePanel1"))
+                {
+                    fields["ScriptManager1"] = target + "|" + target;
+                    fields["__ASYNCPOST"] = "true";
+                    client.Headers["X-MicrosoftAjax"] = "Delta=true";
+                }
+                return Encoding.UTF8.GetString(client.UploadValues(Url + path, fields));
             }
         }
 

@@ -9,7 +9,8 @@ using static Web.Tests.ExampleHost;
 namespace Web.Tests
 {
     // The tree service over HTTP on the example farm (example/farm.xml)
-    public class TreeServiceTests : IClassFixture<ExampleHost>
+    [Collection("Example host")]
+    public class TreeServiceTests
     {
         const string HR = "W22222222000000000000000000000002", Jobs = "W22222222000000000000000000000003";
         const string Tasks = "F39424161b8a1eef3a6a2e2b93f68a8b1", Documents = "Ffefe2976caedcc308bf8120881877e29";
@@ -172,11 +173,13 @@ namespace Web.Tests
         }
 
         [Fact]
-        public void UsersSeeWhatTheyMayOpen()
+        public void RequestsWithoutValidCredentialsAreRefused()
         {
-            Assert.Empty(JNodes(Id(), "0", user: null));
-            WebException refused = Assert.Throws<WebException>(() => JNodes(Id(), "0", user: "nobody"));
-            Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refused.Response).StatusCode);
+            foreach (string user in new[] { null, "nobody" })
+            {
+                WebException refused = Assert.Throws<WebException>(() => JNodes(Id(), "0", user: user));
+                Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refused.Response).StatusCode);
+            }
         }
     }
 }

@@ -1,0 +1,154 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+using static Web.Tests.ExampleHost;
+
+namespace Web.Tests
+{
+    // The web part page, the settings page and ajaxload.ashx in the example host
+    [Collection("Example host")]
+    public class PageTests
+    {
+        const string WebPart = "g_e2c5a467_7e70_4718_9b06_26c16e2c7ef4";
+        const string Settings = "/_layouts/15/jalneraNav/TreeViewSettings.aspx?wpid=";
+
+        static string[] Buttons(string html)
+        {
+            return Regex.Matches(html, "<div title=\"([^\"]*)\" onclick").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+        }
+
+        [Fact]
+        public void TheWebPartRendersToolbarTreeAndStartScript()
+        {
+            string html = Page("admin", "/default.aspx");
+            Assert.Contains("<div id=\"TVMain" + WebPart + "\">", html);
+            Assert.Contains("class=\"jalneraNavTVTB admin\"", html);
+            Assert.Equal(new[] { "Refresh", "Filter", "Clear filter", "Clear sort order", "Settings" }, Buttons(html));
+            Assert.Contains("/_layouts/15/jalneraNav/jquery-1.7.1.min.js", html);
+            Assert.Contains("/_layouts/15/jalneraNav/TreeViewMain.js?v=228", html);
+            Assert.Contains("&quot;wpid&quot;: &quot;" + WebPart + "&quot;", html);
+            Assert.Contains("$.jalnera2.Navigation.TVCreate('" + WebPart + "');", html);
+            Assert.Contains("src='http://127.0.0.1:8480/_layouts/15/images/jalneraNav/loader7.gif'", html);
+
+            string reader = Page("reader", "/default.aspx");
+            Assert.Contains("class=\"jalneraNavTVTB\"", reader);
+            Assert.Equal(new[] { "Refresh", "Filter", "Clear filter", "Clear sort order" }, Buttons(reader));
+        }
+
+        [Fact]
+        public void TheToolbarFollowsTheRightsOfTheSettings()
+        {
+            string id = "p" + Guid.NewGuid().ToString("N");
+            Post("admin", "SetConfig", "{\"id\":\"" + id + "\",\"config\":{\"AllowFilter\":1,\"AllowSort\":2,\"AllowConfig\":2,\"StylesOuterArea\":\"#TVMain { color: red; } /* note */\"}}");
+            Assert.Equal(new[] { "Refresh", "Clear sort order", "Settings" }, Buttons(Page("editor", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=control&wpid=" + id)));
+            Assert.Equal(new[] { "Refresh" }, Buttons(Page("reader", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=control&wpid=" + id)));
+            Assert.Contains("<style type=\"text/css\">#TVMain" + id + " { color: red; }</style>", Page("reader", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=control&wpid=" + id));
+        }
+
+        [Fact]
+        public void WithoutALicenseTheTreeIsSometimesThePlaceholder()
+        {
+            int placeholders = Enumerable.Range(0, 160).Count(i => Page("admin", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=control&wpid=lic").Contains("SharePoint VelteRen Evaluation Version"));
+            Assert.InRange(placeholders, 1, 40);
+        }
+
+        [Fact]
+        public void TheWebPartMenuHasSettingsBeforeEdit()
+        {
+            string menu = Regex.Match(Page("admin", "/default.aspx"), "<ul class=\"ms-wpmenu\">(.*?)</ul>").Groups[1].Value;
+            Assert.Matches("^<li id=\"\"><a href=\"javascript:\\$.jalnera2.Navigation.OpenSettingsDialog\\(&#39;http://127.0.0.1:8480/_layouts/15/jalneraNav/TreeViewSettings.aspx\\?wpid=" + WebPart + "&#39;\\)\">Settings</a></li><li id=\"MSOMenu_Edit\">", menu);
+        }
+
+        [Fact]
+        public void DeletingTheWebPartClearsItsStateFilterAndSort()
+        {
+            const string HR = "W22222222000000000000000000000002", IT = "W22222222000000000000000000000004", Tasks = "F39424161b8a1eef3a6a2e2b93f68a8b1";
+            Get("admin", "/", "JNodes?id=" + WebPart + "&node=" + HR);
+            Get("admin", "/", "Filter?id=" + WebPart + "&node=" + IT + "&state=true");
+            Get("admin", "/", "Sort?id=" + WebPart + "&node=0&sortnode=" + Tasks + ".0");
+            Assert.Equal("Tasks,HR,Documents", string.Join(",", Nodes("admin", "/", "JNodes?id=" + WebPart + "&node=0").Select(n => n.title)));
+
+            string after = PostBack("admin", "/default.aspx", "WebPartManager", "delete:" + WebPart);
+            Assert.DoesNotContain("TVMain" + WebPart, after);
+            var nodes = Nodes("admin", "/", "JNodes?id=" + WebPart + "&node=0");
+            Assert.Equal("HR,IT,Documents,Tasks", string.Join(",", nodes.Select(n => n.title)));
+            Assert.Equal(1, nodes[0].state);
+        }
+
+        [Fact]
+        public void TheSettingsPageShowsTheStoredSettings()
+        {
+            string id = "p" + Guid.NewGuid().ToString("N");
+            Post("admin", "SetConfig", "{\"id\":\"" + id + "\",\"config\":{\"TopNode\":\"Company\",\"RootList\":\"33333333-0000-0000-0000-000000000002\"}}");
+            string html = Page("admin", Settings + id);
+            Assert.Contains("value=\"Company\"", html);
+            Assert.Contains("<option selected=\"selected\" value=\"33333333-0000-0000-0000-000000000002\">Tasks</option>", html);
+            Assert.Contains("<option value=\"/hr/jobs\">.... Jobs</option>", html);
+            foreach (string page in new[] { "Page1", "Page2", "Page3", "Page4", "Page5" })
+                Assert.Matches("<div id=\"Settings_" + page + "\" class=\"jalneraNavSettingsPage\">\\s*<TABLE", html);
+        }
+
+        [Fact]
+        public void SettingsPostbacksRefreshWhatDependsOnThem()
+        {
+            string id = "p" + Guid.NewGuid().ToString("N");
+            Post("admin", "SetConfig", "{\"id\":\"Global3\",\"config\":{\"TopNode\":\"Shared\"}}");
+            Assert.Contains("value=\"Shared\"", PostBack("admin", Settings + id, "Settings$lbContext", "", "Settings$lbContext=3"));
+
+            Assert.DoesNotContain("Settings$lbRootWeb", PostBack("admin", Settings + id, "Settings$lbMode", "", "Settings$lbMode=1"));
+
+            string team = PostBack("admin", Settings + id, "Settings$lbCollectionLookup", "", "Settings$ctl05=/sites/team");
+            Assert.Contains("<option selected=\"selected\" value=\"/sites/team\">/sites/team</option>", team);
+            Assert.DoesNotContain(".... Jobs", team);
+
+            string hr = PostBack("admin", Settings + id, "Settings$lbRootWeb", "", "Settings$lbRootWeb=/hr");
+            Assert.Contains(">Policies</option>", hr);
+            Assert.DoesNotContain(">Tasks</option>", hr);
+        }
+
+        [Fact]
+        public void SaveStoresTheSettingsAndClosesTheDialog()
+        {
+            string id = "p" + Guid.NewGuid().ToString("N");
+            string answer = PostBack("admin", Settings + id, "Settings$UpdatePanel1", "save", "Settings$lbMode=1");
+            Assert.Contains("TreeViewSettingsOk_Click('" + id + "');", answer);
+            Assert.Contains("\\\"Mode\\\":\\\"1\\\"", Get("admin", "/", "GetConfig?id=" + id));
+            Assert.Equal(new[] { "Portal", "Team" }, Nodes("admin", "/", "JNodes?id=" + id + "&node=0").Select(n => n.title.Replace("Example: ", "")).ToArray());
+        }
+
+        [Fact]
+        public void TheClearLinksClearState()
+        {
+            string id = "p" + Guid.NewGuid().ToString("N");
+            Get("admin", "/", "JNodes?id=" + id + "&node=W22222222000000000000000000000002");
+            Assert.Equal(2, Nodes("admin", "/", "JNodes?id=" + id + "&node=0")[0].state);
+            PostBack("admin", Settings + id, "Settings$lbStateMaintenance", "");
+            Assert.Equal(1, Nodes("admin", "/", "JNodes?id=" + id + "&node=0")[0].state);
+        }
+
+        [Fact]
+        public void TheEmbedPageShowsIdCodeConfigurationVersionAndLicense()
+        {
+            string html = Page("admin", Settings + "embed1");
+            Assert.Contains("embed1", html);
+            Assert.Contains("/_layouts/15/jalneraNav/ajaxload.ashx?cmd=core", html);
+            Assert.Contains("/_vti_bin/jalneraNav/TreeViewService.svc/JNodes?callback=?", html);
+            Assert.Contains("{&quot;Context&quot;:&quot;0&quot;", html);
+            Assert.Contains("Version: 1.24 Build 20170109", html);
+            Assert.Contains("Version: Evaluation", html);
+        }
+
+        [Fact]
+        public void AjaxLoadServesTheEmbedScriptAFrameAndTheControls()
+        {
+            Assert.Contains("mrnavembed = {", Page("admin", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=core"));
+            string frame = Page("admin", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=frame&wpid=emb&frameid=bX");
+            Assert.Contains("var frameid = 'bX';", frame);
+            Assert.Contains("corev15.css", frame);
+            string control = Page("admin", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=control&wpid=emb");
+            Assert.StartsWith("<div id=\"TVMainemb\">", control.Trim());
+            Assert.DoesNotContain("corev15.css", control);
+        }
+    }
+}
