@@ -62,7 +62,6 @@ namespace Microsoft.SharePoint
             Fields.Add("Title", SPFieldType.Text, false);
             EventReceivers = new SPEventReceiverDefinitionCollection(this);
             DefaultView = new SPView();
-            Items = new SPListItemCollection(this, () => items.ToList());
             RootFolder.Load(e);
         }
 
@@ -73,7 +72,7 @@ namespace Microsoft.SharePoint
         public SPWeb ParentWeb { get; private set; }
         public SPFolder RootFolder { get; private set; }
         public SPFieldCollection Fields { get; private set; }
-        public SPListItemCollection Items { get; private set; }
+        public SPListItemCollection Items { get { return new SPListItemCollection(this, () => items.ToList()); } }
         public SPEventReceiverDefinitionCollection EventReceivers { get; private set; }
         public SPView DefaultView { get; private set; }
 

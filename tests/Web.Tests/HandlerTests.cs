@@ -161,7 +161,7 @@ namespace Web.Tests
 
             var filter = (FilterHandler)FilterHandlerFactory.GetFilterHandler(SiteId, wp, "alice", 0, false);
             filter.AddToFilterList("W1");
-            ChangeStoredItem("dalroTo_Filter", wp, "Node", "W8");
+            ChangeStoredItem("dalroTo_Filter", wp, "Node", "W8", GlobalFilterSiteId);
             Assert.True(filter.IsNodeInFilterList("W8"));
             Assert.False(filter.IsNodeInFilterList("W1"));
 

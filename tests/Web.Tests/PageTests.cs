@@ -13,6 +13,14 @@ namespace Web.Tests
         const string WebPart = "g_e2c5a467_7e70_4718_9b06_26c16e2c7ef4";
         const string Settings = "/_layouts/15/jalneraNav/TreeViewSettings.aspx?wpid=";
 
+        // The web part's controls as a user sees them; without a licence one answer in 16 is the placeholder
+        static string Tree(string user, string path)
+        {
+            string html = "";
+            for (int i = 0; i < 20 && !html.Contains("jalneraNavTVTB"); i++) html = Page(user, path);
+            return html;
+        }
+
         static string[] Buttons(string html)
         {
             return Regex.Matches(html, "<div title=\"([^\"]*)\" onclick").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
@@ -21,7 +29,7 @@ namespace Web.Tests
         [Fact]
         public void TheWebPartRendersToolbarTreeAndStartScript()
         {
-            string html = Page("admin", "/default.aspx");
+            string html = Tree("admin", "/default.aspx");
             Assert.Contains("<div id=\"TVMain" + WebPart + "\">", html);
             Assert.Contains("class=\"jalneraNavTVTB admin\"", html);
             Assert.Equal(new[] { "Refresh", "Filter", "Clear filter", "Clear sort order", "Settings" }, Buttons(html));
@@ -31,7 +39,7 @@ namespace Web.Tests
             Assert.Contains("$.jalnera2.Navigation.TVCreate('" + WebPart + "');", html);
             Assert.Contains("src='http://127.0.0.1:8480/_layouts/15/images/jalneraNav/loader7.gif'", html);
 
-            string reader = Page("reader", "/default.aspx");
+            string reader = Tree("reader", "/default.aspx");
             Assert.Contains("class=\"jalneraNavTVTB\"", reader);
             Assert.Equal(new[] { "Refresh", "Filter", "Clear filter", "Clear sort order" }, Buttons(reader));
         }
@@ -41,9 +49,9 @@ namespace Web.Tests
         {
             string id = "p" + Guid.NewGuid().ToString("N");
             Post("admin", "SetConfig", "{\"id\":\"" + id + "\",\"config\":{\"AllowFilter\":1,\"AllowSort\":2,\"AllowConfig\":2,\"StylesOuterArea\":\"#TVMain { color: red; } /* note */\"}}");
-            Assert.Equal(new[] { "Refresh", "Clear sort order", "Settings" }, Buttons(Page("editor", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=control&wpid=" + id)));
-            Assert.Equal(new[] { "Refresh" }, Buttons(Page("reader", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=control&wpid=" + id)));
-            Assert.Contains("<style type=\"text/css\">#TVMain" + id + " { color: red; }</style>", Page("reader", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=control&wpid=" + id));
+            Assert.Equal(new[] { "Refresh", "Clear sort order", "Settings" }, Buttons(Tree("editor", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=control&wpid=" + id)));
+            Assert.Equal(new[] { "Refresh" }, Buttons(Tree("reader", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=control&wpid=" + id)));
+            Assert.Contains("<style type=\"text/css\">#TVMain" + id + " { color: red; }</style>", Tree("reader", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=control&wpid=" + id));
         }
 
         [Fact]
@@ -56,7 +64,7 @@ namespace Web.Tests
         [Fact]
         public void TheWebPartMenuHasSettingsBeforeEdit()
         {
-            string menu = Regex.Match(Page("admin", "/default.aspx"), "<ul class=\"ms-wpmenu\">(.*?)</ul>").Groups[1].Value;
+            string menu = Regex.Match(Tree("admin", "/default.aspx"), "<ul class=\"ms-wpmenu\">(.*?)</ul>").Groups[1].Value;
             Assert.Matches("^<li id=\"\"><a href=\"javascript:\\$.jalnera2.Navigation.OpenSettingsDialog\\(&#39;http://127.0.0.1:8480/_layouts/15/jalneraNav/TreeViewSettings.aspx\\?wpid=" + WebPart + "&#39;\\)\">Settings</a></li><li id=\"MSOMenu_Edit\">", menu);
         }
 
@@ -146,7 +154,7 @@ namespace Web.Tests
             string frame = Page("admin", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=frame&wpid=emb&frameid=bX");
             Assert.Contains("var frameid = 'bX';", frame);
             Assert.Contains("corev15.css", frame);
-            string control = Page("admin", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=control&wpid=emb");
+            string control = Tree("admin", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=control&wpid=emb");
             Assert.StartsWith("<div id=\"TVMainemb\">", control.Trim());
             Assert.DoesNotContain("corev15.css", control);
         }

@@ -10,6 +10,7 @@ namespace Web.Tests
     public abstract class WebTestBase
     {
         public const string SiteId = "11111111-0000-0000-0000-000000000001";
+        public const string GlobalFilterSiteId = "11111111-0000-0000-0000-000000000002";
 
         protected WebTestBase()
         {
@@ -37,11 +38,11 @@ namespace Web.Tests
         protected static string NewWebPart() { return "g_" + Guid.NewGuid().ToString("N"); }
 
         // The hidden list item of a web part, changed as another party would
-        protected static void ChangeStoredItem(string list, string webpart, string field, string value)
+        protected static void ChangeStoredItem(string list, string webpart, string field, string value, string site = SiteId)
         {
             SPSecurity.RunWithElevatedPrivileges(delegate ()
             {
-                SPWeb web = new SPSite(new Guid(SiteId)).RootWeb;
+                SPWeb web = new SPSite(new Guid(site)).RootWeb;
                 foreach (SPListItem item in web.Lists[list].Items)
                     if ((string)item["WebPart"] == webpart)
                     {
