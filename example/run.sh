@@ -16,6 +16,16 @@ cp -r "$src"/ISAPI/jalneraNav/. "$site/_vti_bin/jalneraNav/"
 cp -r "$src"/TEMPLATE/LAYOUTS/jalneraNav/. "$site/_layouts/15/jalneraNav/"
 cp -r "$src"/TEMPLATE/CONTROLTEMPLATES/jalneraNav/. "$site/_controltemplates/15/jalneraNav/"
 cp "$here/web.config" "$here/farm.xml" "$here/default.aspx" "$site/"
+mkdir -p "$site/_layouts/15/images" "$site/_layouts/15/jalneraNav/css/ui-lightness" "$site/_layouts/15/jalneraNav/themes"
+cp -r "$src"/TEMPLATE/IMAGES/. "$site/_layouts/15/images/"
+# the client libraries from npm, at the urls the web part names
+npm=$top/002_selveLixWeb/node_modules
+cp "$npm/jquery/dist/jquery.min.js" "$site/_layouts/15/jalneraNav/jquery-1.7.1.min.js"
+cp "$npm/jquery-ui/dist/jquery-ui.min.js" "$site/_layouts/15/jalneraNav/jquery-ui-1.8.10.custom.min.js"
+cp "$npm/jquery-ui/dist/themes/ui-lightness/jquery-ui.min.css" "$site/_layouts/15/jalneraNav/css/ui-lightness/jquery-ui-1.8.17.custom.css"
+cp -r "$npm/jquery-ui/dist/themes/ui-lightness/images" "$site/_layouts/15/jalneraNav/css/ui-lightness/"
+cp "$npm/jstree/dist/jstree.min.js" "$site/_layouts/15/jalneraNav/jquery.jstree.js"
+cp -r "$npm/jstree/dist/themes/default" "$site/_layouts/15/jalneraNav/themes/"
 
 # SharePoint serves its system folders below every web: link them there
 python3 - "$site" "$here/farm.xml" <<'PY'
@@ -48,6 +58,9 @@ http {
     listen 127.0.0.1:8480;
     server_name 127.0.0.1 localhost;
     root $site;
+    # SharePoint's own images and style sheets are not part of this product: the host has blank ones
+    location ~* ^(/.*)?/_layouts/15/images/ { try_files \$uri /_layouts/15/images/jalneraNav/loader7.gif; }
+    location ~* ^(/.*)?/_layouts/15/1033/styles/ { default_type text/css; return 200 ""; }
     location ~* \.(js|css|png|gif|jpg)\$ { try_files \$uri =404; }
     location / {
       include /etc/nginx/fastcgi_params;

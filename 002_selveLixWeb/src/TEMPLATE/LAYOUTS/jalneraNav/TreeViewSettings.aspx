@@ -5,7 +5,6 @@
 <head runat="server">
     <title><%= GetRes("btnSettings") %></title>
     <link rel="stylesheet" type="text/css" href="/_layouts/15/jalneraNav/TreeViewMain.css" />
-    <script type="text/javascript" src="/_layouts/15/jalneraNav/TreeViewMain.js"></script>
 </head>
 <body class="jalneraNavSettings">
     <form id="form1" runat="server">
@@ -15,5 +14,6 @@
             <input type="button" value="<%= GetRes("OKButton") %>" onclick="__doPostBack('<%= Settings.FindControl("UpdatePanel1").UniqueID %>', 'save');" />
         </div>
     </form>
+    <script type="text/javascript" src="/_layouts/15/jalneraNav/TreeViewMain.js"></script>
 </body>
 </html>
