@@ -213,11 +213,12 @@ namespace LicenseManager.Tests
         public void PurchaseLinkCopiesTheUrlAndHandsItToTheOpener()
         {
             StartWithOtherLicense();
+            // The desktop's opener, as Form1 calls it: an xdg-open of this test first on the PATH
             string opened = Path.Combine(folder, "opened.txt");
-            string opener = Path.Combine(folder, "browser.sh");
+            string opener = Path.Combine(folder, "xdg-open");
             File.WriteAllText(opener, "#!/bin/sh\necho \"$1\" > " + opened + "\n");
             Process.Start("chmod", "+x " + opener).WaitForExit();
-            Environment.SetEnvironmentVariable("BROWSER", opener);
+            Environment.SetEnvironmentVariable("PATH", folder + ":" + Environment.GetEnvironmentVariable("PATH"));
             Control<TabControl>("tabControl1").SelectedIndex = 1;
             Control<TextBox>("tbKey").Text = "12345678-ABCD-4EF0-9123-456789ABCDEF";
 
