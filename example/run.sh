@@ -3,11 +3,14 @@
 # /_controltemplates/15/jalneraNav, under every web of the farm) and serves it with mono-fastcgi-server4
 # behind nginx on http://127.0.0.1:8480/. Needs `dotnet build jalnera.slnx` first.
 # Usage: example/run.sh [folder]   (default example/site); stop with: kill $(cat <folder>/pids)
+# FARM and PORT choose another farm file and port (default example/farm.xml on 8480; fastcgi on PORT+1000).
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 top=$(dirname "$here")
 site=$(mkdir -p "${1:-$here/site}" && cd "${1:-$here/site}" && pwd)
 src=$top/002_selveLixWeb/src
+farm=${FARM:-$here/farm.xml}
+port=${PORT:-8480}
 
 [ -f "$site/pids" ] && kill $(cat "$site/pids") 2>/dev/null || true
 rm -rf "${site:?}"/* && mkdir -p "$site/bin" "$site/_vti_bin/jalneraNav" "$site/_layouts/15/jalneraNav" "$site/_controltemplates/15/jalneraNav" "$site/logs"
@@ -15,7 +18,8 @@ cp "$top"/002_selveLixWeb/bin/Debug/*.dll "$here"/ExampleSiteEnumerator/bin/Debu
 cp -r "$src"/ISAPI/jalneraNav/. "$site/_vti_bin/jalneraNav/"
 cp -r "$src"/TEMPLATE/LAYOUTS/jalneraNav/. "$site/_layouts/15/jalneraNav/"
 cp -r "$src"/TEMPLATE/CONTROLTEMPLATES/jalneraNav/. "$site/_controltemplates/15/jalneraNav/"
-cp "$here/web.config" "$here/farm.xml" "$here/default.aspx" "$site/"
+cp "$here/web.config" "$here/default.aspx" "$site/"
+cp "$farm" "$site/farm.xml"
 mkdir -p "$site/_layouts/15/images" "$site/_layouts/15/jalneraNav/css/ui-lightness" "$site/_layouts/15/jalneraNav/themes"
 cp -r "$src"/TEMPLATE/IMAGES/. "$site/_layouts/15/images/"
 # the client libraries from npm, at the urls the web part names
@@ -28,7 +32,7 @@ cp "$npm/jstree/dist/jstree.min.js" "$site/_layouts/15/jalneraNav/jquery.jstree.
 cp -r "$npm/jstree/dist/themes/default" "$site/_layouts/15/jalneraNav/themes/"
 
 # SharePoint serves its system folders below every web: link them there
-python3 - "$site" "$here/farm.xml" <<'PY'
+python3 - "$site" "$farm" <<'PY'
 import os, sys, xml.etree.ElementTree as ET
 site, farm = sys.argv[1], sys.argv[2]
 def webs(e, path):
@@ -55,7 +59,7 @@ http {
   access_log $site/logs/nginx-access.log;
   client_body_temp_path $site/logs; fastcgi_temp_path $site/logs; proxy_temp_path $site/logs; uwsgi_temp_path $site/logs; scgi_temp_path $site/logs;
   server {
-    listen 127.0.0.1:8480;
+    listen 127.0.0.1:$port;
     server_name 127.0.0.1 localhost;
     root $site;
     # SharePoint's own images and style sheets are not part of this product: the host has blank ones
@@ -67,16 +71,16 @@ http {
       fastcgi_param PATH_INFO "";
       fastcgi_param SERVER_NAME \$host;
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
-      fastcgi_pass 127.0.0.1:9480;
+      fastcgi_pass 127.0.0.1:$((port + 1000));
     }
   }
 }
 NGINX
 
 cd "$site"
-SHAREPOINT_FARM_FILE="$site/farm.xml" fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:9480 > "$site/logs/fastcgi.log" 2>&1 &
+SHAREPOINT_FARM_FILE="$site/farm.xml" fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$((port + 1000)) > "$site/logs/fastcgi.log" 2>&1 &
 echo $! > "$site/pids"
 nginx -c "$site/nginx.conf"
 sleep 1
 cat "$site/nginx.pid" >> "$site/pids"
-echo "http://127.0.0.1:8480/"
+echo "http://127.0.0.1:$port/"

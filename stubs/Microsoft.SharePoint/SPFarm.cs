@@ -77,7 +77,6 @@ namespace Microsoft.SharePoint.Administration
     {
         readonly SPWebApplication app;
         internal SPSiteCollection(SPWebApplication app) { this.app = app; }
-        public int Count { get { return app.SiteData.Count; } }
         public IEnumerator<Microsoft.SharePoint.SPSite> GetEnumerator()
         {
             return app.SiteData.Select(d => new Microsoft.SharePoint.SPSite(d)).GetEnumerator();

@@ -57,7 +57,7 @@ namespace Microsoft.SharePoint
             Hidden = (bool?)e.Attribute("Hidden") ?? false;
             BaseTemplate = (SPListTemplateType)Enum.Parse(typeof(SPListTemplateType), (string)e.Attribute("Template") ?? "GenericList");
             string url = (string)e.Attribute("Url") ?? ("Lists/" + Title);
-            RootFolder = new SPFolder(this, null, web.ServerRelativeUrl.TrimEnd('/') + "/" + url) { Name = url.Substring(url.LastIndexOf('/') + 1), UniqueId = StableId.Of(new XElement("x"), ID + "/root") };
+            RootFolder = new SPFolder(this, null, web.ServerRelativeUrl.TrimEnd('/') + "/" + url) { Name = url.Substring(url.LastIndexOf('/') + 1), UniqueId = StableId.Of(ID + "/root") };
             Fields = new SPFieldCollection();
             Fields.Add("Title", SPFieldType.Text, false);
             EventReceivers = new SPEventReceiverDefinitionCollection(this);
@@ -175,23 +175,11 @@ namespace Microsoft.SharePoint
 
         public int ID { get; internal set; }
         public Guid UniqueId { get; internal set; }
-        public SPList ParentList { get; private set; }
+        internal SPList ParentList { get; private set; }
         internal SPFolder ParentFolder { get; private set; }
         public SPFileSystemObjectType FileSystemObjectType { get; internal set; }
-        public SPFolder Folder { get; internal set; }
-        public SPFile File { get; internal set; }
 
         public string Title { get { return this["Title"] as string; } }
-
-        public string Name
-        {
-            get { return Folder != null ? Folder.Name : File != null ? File.Name : Title; }
-        }
-
-        public string Url
-        {
-            get { return Folder != null ? Folder.ServerRelativeUrl : File != null ? File.ServerRelativeUrl : ParentFolder.ServerRelativeUrl + "/DispForm.aspx?ID=" + ID; }
-        }
 
         public object this[string field]
         {
@@ -295,15 +283,13 @@ namespace Microsoft.SharePoint
                 {
                     case "Folder":
                         SPFolder folder = new SPFolder(list, this, path) { Name = name, UniqueId = item.UniqueId, Item = item };
-                        item.Folder = folder;
                         item.FileSystemObjectType = SPFileSystemObjectType.Folder;
                         subFolders.Add(folder);
                         list.Save(item);
                         folder.Load(c);
                         break;
                     case "File":
-                        item.File = new SPFile { Name = name, ServerRelativeUrl = path, UniqueId = item.UniqueId, Item = item };
-                        files.Add(item.File);
+                        files.Add(new SPFile { Name = name, ServerRelativeUrl = path, UniqueId = item.UniqueId });
                         list.Save(item);
                         break;
                     case "Item":
@@ -343,7 +329,6 @@ namespace Microsoft.SharePoint
     {
         readonly List<SPFolder> folders = new List<SPFolder>();
         internal void Add(SPFolder f) { folders.Add(f); }
-        public int Count { get { return folders.Count; } }
         public IEnumerator GetEnumerator() { return folders.GetEnumerator(); }
     }
 
@@ -352,14 +337,12 @@ namespace Microsoft.SharePoint
         public string Name { get; internal set; }
         public string ServerRelativeUrl { get; internal set; }
         public Guid UniqueId { get; internal set; }
-        public SPListItem Item { get; internal set; }
     }
 
     public class SPFileCollection : IEnumerable
     {
         readonly List<SPFile> files = new List<SPFile>();
         internal void Add(SPFile f) { files.Add(f); }
-        public int Count { get { return files.Count; } }
         public IEnumerator GetEnumerator() { return files.GetEnumerator(); }
     }
 }

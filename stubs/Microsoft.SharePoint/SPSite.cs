@@ -174,7 +174,6 @@ namespace Microsoft.SharePoint
     {
         readonly List<SPWeb> webs = new List<SPWeb>();
         internal void Add(SPWeb web) { webs.Add(web); }
-        public int Count { get { return webs.Count; } }
         public IEnumerator GetEnumerator() { return webs.GetEnumerator(); }
     }
 
@@ -184,7 +183,11 @@ namespace Microsoft.SharePoint
         public static Guid Of(XElement e, string path)
         {
             string id = (string)e.Attribute("Id");
-            if (id != null) return new Guid(id);
+            return id != null ? new Guid(id) : Of(path);
+        }
+
+        public static Guid Of(string path)
+        {
             using (var md5 = System.Security.Cryptography.MD5.Create())
                 return new Guid(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(path)));
         }

@@ -43,13 +43,13 @@ namespace Microsoft.SharePoint
 
     public class SPFormContext
     {
-        public SPControlMode FormMode { get; set; } = SPControlMode.Display;
+        public SPControlMode FormMode { get { return SPControlMode.Display; } }
     }
 }
 
 namespace Microsoft.SharePoint.WebControls
 {
-    public enum SPControlMode { Invalid = 0, Display = 1, Edit = 2, New = 3 }
+    public enum SPControlMode { Display = 1 }
 
     public class SPControl
     {

@@ -158,5 +158,39 @@ namespace Web.Tests
             Assert.StartsWith("<div id=\"TVMainemb\">", control.Trim());
             Assert.DoesNotContain("corev15.css", control);
         }
+            [Fact]
+        public void FarmPropertiesLeaveJQueryAndJQueryUIOut()
+        {
+            string top = System.IO.Path.GetFullPath(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
+            string farm = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(farm, System.IO.File.ReadAllText(System.IO.Path.Combine(top, "example", "farm.xml"))
+                .Replace("127.0.0.1:8480", "127.0.0.1:8490")
+                .Replace("<User Login=\"admin\"", "<Property Key=\"jalneraDisableJQuery\" Value=\"true\" /><Property Key=\"jalneraDisableJQueryUI\" Value=\"true\" /><User Login=\"admin\""));
+            string site = System.IO.Path.Combine(top, "example", "site-properties");
+            var start = new System.Diagnostics.ProcessStartInfo("bash", "example/run.sh \"" + site + "\"") { WorkingDirectory = top, UseShellExecute = false };
+            start.EnvironmentVariables["FARM"] = farm;
+            start.EnvironmentVariables["PORT"] = "8490";
+            System.Diagnostics.Process.Start(start).WaitForExit();
+            try
+            {
+                string html = "";
+                using (var client = new System.Net.WebClient())
+                {
+                    client.Headers[System.Net.HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("admin:admin"));
+                    for (int i = 0; i < 60 && !html.Contains("jalneraNavTVTB"); i++)
+                        try { html = client.DownloadString("http://127.0.0.1:8490/default.aspx"); }
+                        catch (System.Net.WebException) { System.Threading.Thread.Sleep(500); }
+                }
+                Assert.Contains("/_layouts/15/jalneraNav/TreeViewMain.js", html);
+                Assert.DoesNotContain("jquery-1.7.1.min.js", html);
+                Assert.DoesNotContain("jquery-ui-1.8.10.custom.min.js", html);
+                Assert.DoesNotContain("jquery-ui-1.8.17.custom.css", html);
+            }
+            finally
+            {
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash", "-c \"kill $(cat pids)\"") { WorkingDirectory = site, UseShellExecute = false }).WaitForExit();
+                System.IO.File.Delete(farm);
+            }
+        }
     }
 }
