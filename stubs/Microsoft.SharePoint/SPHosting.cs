@@ -59,7 +59,7 @@ namespace Microsoft.SharePoint.Client.Services
             Type service = System.Web.Compilation.BuildManager.GetType(constructorString, true);
             WebServiceHost host = new WebServiceHost(service, baseAddresses);
             ServiceEndpoint endpoint = host.AddServiceEndpoint(service, new WebHttpBinding(), "");
-            endpoint.Behaviors.Add(new QueryStringBehavior());
+            endpoint.Behaviors.Add(new MonoWebHttpBehavior());
             endpoint.Behaviors.Add(new RequestContextBehavior());
             return host;
         }
@@ -67,30 +67,28 @@ namespace Microsoft.SharePoint.Client.Services
         // Reads the parameters of GET operations from the query string as ASP.NET does (Mono's UriTemplate
         // unescapes the whole query before splitting it at '&' and '='), and those of a POST from the members
         // of its JSON body (Mono's wrapped JSON formatter fails on objects of extension data)
-        class QueryStringBehavior : WebHttpBehavior
+        class MonoWebHttpBehavior : WebHttpBehavior
         {
             protected override IDispatchMessageFormatter GetRequestDispatchFormatter(OperationDescription operation, ServiceEndpoint endpoint)
             {
                 IDispatchMessageFormatter formatter = base.GetRequestDispatchFormatter(operation, endpoint);
-                return new QueryStringFormatter(operation, formatter, GetQueryStringConverter(operation));
+                return new MonoWebHttpFormatter(operation, formatter, GetQueryStringConverter(operation));
             }
 
             // A void operation answers JSON null: Mono's HTTP reply fails on an empty body
             protected override IDispatchMessageFormatter GetReplyDispatchFormatter(OperationDescription operation, ServiceEndpoint endpoint)
             {
-                IDispatchMessageFormatter formatter = base.GetReplyDispatchFormatter(operation, endpoint);
-                if (operation.Messages[1].Body.ReturnValue.Type != typeof(void)) return formatter;
-                return new QueryStringFormatter(operation, formatter, null);
+                return new MonoWebHttpFormatter(operation, base.GetReplyDispatchFormatter(operation, endpoint), GetQueryStringConverter(operation));
             }
         }
 
-        class QueryStringFormatter : IDispatchMessageFormatter
+        class MonoWebHttpFormatter : IDispatchMessageFormatter
         {
             readonly OperationDescription operation;
             readonly IDispatchMessageFormatter inner;
             readonly QueryStringConverter converter;
 
-            public QueryStringFormatter(OperationDescription operation, IDispatchMessageFormatter inner, QueryStringConverter converter)
+            public MonoWebHttpFormatter(OperationDescription operation, IDispatchMessageFormatter inner, QueryStringConverter converter)
             {
                 this.operation = operation;
                 this.inner = inner;
@@ -99,7 +97,6 @@ namespace Microsoft.SharePoint.Client.Services
 
             public void DeserializeRequest(Message message, object[] parameters)
             {
-                if (converter == null) { inner.DeserializeRequest(message, parameters); return; }
                 if (operation.Behaviors.Find<WebGetAttribute>() == null)
                 {
                     System.Xml.XmlDictionaryReader body = message.GetReaderAtBodyContents();
