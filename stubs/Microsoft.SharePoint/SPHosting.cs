@@ -80,6 +80,25 @@ namespace Microsoft.SharePoint.Client.Services
             {
                 return new MonoWebHttpFormatter(operation, base.GetReplyDispatchFormatter(operation, endpoint), GetQueryStringConverter(operation));
             }
+
+            // A failed request answers its status with JSON null: Mono's fault reply fails on a web endpoint and stops the host
+            protected override void AddServerErrorHandlers(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+            {
+                endpointDispatcher.ChannelDispatcher.ErrorHandlers.Add(new StatusErrorHandler());
+            }
+        }
+
+        class StatusErrorHandler : IErrorHandler
+        {
+            public bool HandleError(Exception error) { return false; }
+
+            public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+            {
+                fault = MonoWebHttpFormatter.JsonNullReply(version);
+                HttpResponseMessageProperty status = new HttpResponseMessageProperty { StatusCode = error is ProtocolException ? System.Net.HttpStatusCode.BadRequest : System.Net.HttpStatusCode.InternalServerError };
+                status.Headers[System.Net.HttpResponseHeader.ContentType] = "application/json";
+                fault.Properties.Add(HttpResponseMessageProperty.Name, status);
+            }
         }
 
         class MonoWebHttpFormatter : IDispatchMessageFormatter
@@ -113,9 +132,13 @@ namespace Microsoft.SharePoint.Client.Services
                 foreach (MessagePartDescription part in operation.Messages[0].Body.Parts)
                 {
                     string value = query[part.Name];
-                    parameters[part.Index] = value == null
-                        ? (part.Type.IsValueType ? Activator.CreateInstance(part.Type) : null)
-                        : converter.ConvertStringToValue(value, part.Type);
+                    try
+                    {
+                        parameters[part.Index] = value == null
+                            ? (part.Type.IsValueType ? Activator.CreateInstance(part.Type) : null)
+                            : converter.ConvertStringToValue(value, part.Type);
+                    }
+                    catch (Exception e) { throw new ProtocolException("Bad value of " + part.Name, e); }
                 }
             }
 
@@ -123,12 +146,18 @@ namespace Microsoft.SharePoint.Client.Services
             {
                 if (operation.Messages[1].Body.ReturnValue.Type == typeof(void))
                 {
-                    Message reply = Message.CreateMessage(messageVersion, null, new JsonNull());
-                    reply.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
+                    Message reply = JsonNullReply(messageVersion);
                     WebOperationContext.Current.OutgoingResponse.ContentType = "application/json";
                     return reply;
                 }
                 return inner.SerializeReply(messageVersion, parameters, result);
+            }
+
+            internal static Message JsonNullReply(MessageVersion messageVersion)
+            {
+                Message reply = Message.CreateMessage(messageVersion, null, new JsonNull());
+                reply.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
+                return reply;
             }
         }
 

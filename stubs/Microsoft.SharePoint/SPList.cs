@@ -119,7 +119,7 @@ namespace Microsoft.SharePoint
         internal void Remove(SPListItem item)
         {
             CheckEdit();
-            items.Remove(item);
+            items.RemoveAll(i => i.ID == item.ID);
         }
     }
 
@@ -163,14 +163,25 @@ namespace Microsoft.SharePoint
 
     public class SPListItem
     {
-        readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        internal SPListItemCollection Owner;
+        readonly Dictionary<string, object> values;
+        SPListItemCollection owner;
 
-        internal SPListItem(SPList list, SPFolder folder)
+        internal SPListItem(SPList list, SPFolder folder) : this(list, folder, new Dictionary<string, object>())
+        {
+            UniqueId = Guid.NewGuid();
+        }
+
+        SPListItem(SPList list, SPFolder folder, Dictionary<string, object> values)
         {
             ParentList = list;
             ParentFolder = folder;
-            UniqueId = Guid.NewGuid();
+            this.values = values;
+        }
+
+        // The stored item as one collection holds it: an object of its own over the stored values
+        internal SPListItem HeldBy(SPListItemCollection collection)
+        {
+            return new SPListItem(ParentList, ParentFolder, values) { ID = ID, UniqueId = UniqueId, FileSystemObjectType = FileSystemObjectType, owner = collection };
         }
 
         public int ID { get; internal set; }
@@ -193,7 +204,7 @@ namespace Microsoft.SharePoint
         public void Delete()
         {
             ParentList.Remove(this);
-            if (Owner != null) Owner.Forget(this);
+            if (owner != null) owner.Forget(this);
         }
     }
 
@@ -213,7 +224,7 @@ namespace Microsoft.SharePoint
         {
             get
             {
-                if (items == null) { items = select(); items.ForEach(i => i.Owner = this); }
+                if (items == null) items = select().Select(i => i.HeldBy(this)).ToList();
                 return items;
             }
         }

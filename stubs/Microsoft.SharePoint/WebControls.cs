@@ -134,7 +134,8 @@ namespace Microsoft.SharePoint.WebControls
 
             public IHierarchicalEnumerable GetChildren() { return new Enumerable(Children().ToList()); }
             public IHierarchyData GetParent() { return null; }
-            public bool HasChildren { get { return Children().Any(); } }
+            // A list's or folder's count of its contents: sub-folders, files and items
+            public bool HasChildren { get { return folder == null ? Children().Any() : ds.ShowFolderChildren && folder.ItemCount > 0; } }
             public object Item { get { return this; } }
             public string Path { get { return folder == null ? "sp:WebNode:" + web.ID : "sp:FolderNode:W" + web.ID + ":" + folder.UniqueId; } }
             public string Type { get { return folder == null ? "SPWeb" : "SPFolder"; } }

@@ -73,6 +73,7 @@ namespace Web.Tests
         {
             const string HR = "W22222222000000000000000000000002", IT = "W22222222000000000000000000000004", Tasks = "F39424161b8a1eef3a6a2e2b93f68a8b1";
             Get("admin", "/", "JNodes?id=" + WebPart + "&node=" + HR);
+            Get("editor", "/", "JNodes?id=" + WebPart + "&node=" + HR);
             Get("admin", "/", "Filter?id=" + WebPart + "&node=" + IT + "&state=true");
             Get("admin", "/", "Sort?id=" + WebPart + "&node=0&sortnode=" + Tasks + ".0");
             Assert.Equal("Tasks,HR,Documents", string.Join(",", Nodes("admin", "/", "JNodes?id=" + WebPart + "&node=0").Select(n => n.title)));
@@ -123,6 +124,7 @@ namespace Web.Tests
             Assert.Contains("TreeViewSettingsOk_Click('" + id + "');", answer);
             Assert.Contains("\\\"Mode\\\":\\\"1\\\"", Get("admin", "/", "GetConfig?id=" + id));
             Assert.Equal(new[] { "Portal", "Team" }, Nodes("admin", "/", "JNodes?id=" + id + "&node=0").Select(n => n.title.Replace("Example: ", "")).ToArray());
+            Assert.Equal(new[] { "Refresh", "Filter", "Clear filter", "Clear sort order" }, Buttons(Tree("reader", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=control&wpid=" + id)));
         }
 
         [Fact]

@@ -72,6 +72,25 @@ namespace Web.Tests
             Assert.Equal(new[] { "Portal", "Home", "Help", "HR", "IT", "Documents", "Tasks" }, Titles(root));
             Assert.Equal(new[] { "HR" }, Titles(JNodes(Id(), root[0].id, config)));
             Assert.Equal(new[] { "News" }, Titles(JNodes(Id(), root[1].id, config)));
+
+            string id = Id();
+            JNodes(id, root[1].id, config);
+            Assert.Equal(new[] { "News" }, Titles(JNodes(id, "0", config)[1].children));
+            Assert.Equal(new[] { "HR" }, Titles(JNodes(Id(), "0", Config("{\"ShowQuickNav\":true,\"ShowGlobalNav\":true,\"ExpandDepth\":1}"))[0].children));
+        }
+
+        [Fact]
+        public void ListsHaveAnExpanderWhereTheirContentsAreShown()
+        {
+            string items = Config("{\"ShowItemChildren\":true}");
+            Assert.Equal(1, JNodes(Id(), "0", items)[3].state);
+            Assert.Equal(new[] { "Plan", "Build" }, Titles(JNodes(Id(), Tasks, items)));
+
+            string depth = Config("{\"MaxDataBindDepth\":3,\"ShowFolderChildren\":true,\"ShowFileChildren\":true,\"ShowItemChildren\":true}");
+            List<Jnode> root = JNodes(Id(), "0", depth);
+            Assert.Equal(new[] { "HR", "IT", "Documents", "Tasks" }, Titles(root));
+            Assert.Equal(1, root[2].state);
+            Assert.Equal(new[] { "Reports", "welcome.docx" }, Titles(JNodes(Id(), Documents, depth)));
         }
 
         [Fact]
@@ -161,6 +180,9 @@ namespace Web.Tests
             Assert.Contains("\\\"TopNode\\\":\\\"Company\\\"", config);
             Assert.Contains("\\\"ExpandDepth\\\":1", config);
             Assert.Equal("Company", JNodes(id, "0").Single().title);
+
+            Post("admin", "SetConfig", "{\"id\":\"" + id + "\",\"config\":{\"TopNode\":\"\"}}");
+            Assert.Equal(new[] { "HR", "IT", "Documents", "Tasks" }, Titles(JNodes(id, "0")));
         }
 
         [Fact]
@@ -180,6 +202,14 @@ namespace Web.Tests
                 WebException refused = Assert.Throws<WebException>(() => JNodes(Id(), "0", user: user));
                 Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refused.Response).StatusCode);
             }
+        }
+
+        [Fact]
+        public void AnArgumentThatIsNotItsTypeIsABadRequest()
+        {
+            WebException refused = Assert.Throws<WebException>(() => JNodes(Id(), "0", "&startindex=abc"));
+            Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)refused.Response).StatusCode);
+            Assert.Equal(4, JNodes(Id(), "0").Count);
         }
     }
 }

@@ -170,8 +170,8 @@ namespace dalroTo
 
         private bool _ElevatedView = false;
         private int _AllowConfig = 1;
-        private int _AllowFilter = 5;
-        private int _AllowSort = 5;
+        private int _AllowFilter = 3;
+        private int _AllowSort = 3;
         private uint _FilterValue = 27;
 
 

@@ -21,7 +21,11 @@ namespace dalroTo
                 using (MemoryStream ms = new MemoryStream())
                 {
                     new DataContractJsonSerializer(typeof(JsonDictionary)).WriteObject(ms, this);
-                    return new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(Encoding.UTF8.GetString(ms.ToArray()));
+                    Dictionary<string, object> members = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(Encoding.UTF8.GetString(ms.ToArray()));
+                    // Mono writes an empty text of extension data as an empty object: hand it on as the text
+                    foreach (string name in new List<string>(members.Keys))
+                        if (members[name] is Dictionary<string, object> && ((Dictionary<string, object>)members[name]).Count == 0) members[name] = "";
+                    return members;
                 }
             }
         }

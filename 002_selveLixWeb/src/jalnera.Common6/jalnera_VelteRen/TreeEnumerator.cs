@@ -108,7 +108,7 @@ namespace selveLix
 
                     if (Request.ProviderInternalObject != null)
                     {
-                        if (Request.Ids[1].StartsWith("L"))
+                        if (Request.Ids[0].StartsWith("L"))
                         {
 
                             if (leftnavenumeratorevent == 0)
@@ -122,7 +122,7 @@ namespace selveLix
 
                             return;
                         }
-                        if (Request.Ids[1].StartsWith("T"))
+                        if (Request.Ids[0].StartsWith("T"))
                         {
 
                             if (topnavenumeratorevent == 0)
@@ -474,7 +474,7 @@ namespace selveLix
                              string webiidtest = (new Guid(texstest2.Substring(1, texstest2.IndexOf(":") - 1))).ToString("N");
 
                              string siteidtest = "S" + selectedSite.ID.ToString("N") + webiidtest;
-                             folderfileenumerator = new jalneraFolderFileEnumerator() { SiteCache = Context, test = false };
+                             folderfileenumerator = new jalneraFolderFileEnumerator() { SiteCache = Context, test = true };
                              folderfileenumerator.Config = new NodesConfig() { CommonSettings = Context };
                              NodesRequest sitenreq = new NodesRequest() { Ids = new List<string>() { id, siteidtest }, StartIndex = 1, MaxItems = -1, TreeDepth = currentRequest.TreeDepth + 1, CommonTools = Context };
                              folderfileenumerator.SiteNodeEvent += new EventHandler<SiteNodeEventArgs>(sites_SiteNodeEvent);
