@@ -31,7 +31,7 @@ cp -r "$npm/jquery-ui/dist/themes/ui-lightness/images" "$site/_layouts/15/jalner
 cp "$npm/jstree/dist/jstree.min.js" "$site/_layouts/15/jalneraNav/jquery.jstree.js"
 cp -r "$npm/jstree/dist/themes/default" "$site/_layouts/15/jalneraNav/themes/"
 
-# SharePoint serves its system folders below every web: link them there
+# SharePoint serves its system folders and a page below every web: link them there
 python3 - "$site" "$farm" <<'PY'
 import os, sys, xml.etree.ElementTree as ET
 site, farm = sys.argv[1], sys.argv[2]
@@ -45,7 +45,7 @@ for s in ET.parse(farm).getroot().iter('Site'):
         if p.strip('/') == '': continue
         d = os.path.join(site, p.strip('/'))
         os.makedirs(d, exist_ok=True)
-        for f in ('_vti_bin', '_layouts', '_controltemplates'):
+        for f in ('_vti_bin', '_layouts', '_controltemplates', 'default.aspx'):
             os.symlink(os.path.join(site, f), os.path.join(d, f))
 PY
 
@@ -61,12 +61,15 @@ http {
   server {
     listen 127.0.0.1:$port;
     server_name 127.0.0.1 localhost;
+    absolute_redirect off;
     root $site;
     # SharePoint's own images and style sheets are not part of this product: the host has blank ones
     location ~* ^(/.*)?/_layouts/15/images/ { try_files \$uri /_layouts/15/images/jalneraNav/loader7.gif; }
     location ~* ^(/.*)?/_layouts/15/1033/styles/ { default_type text/css; return 200 ""; }
     location ~* \.(js|css|png|gif|jpg)\$ { try_files \$uri =404; }
     location / {
+      # a web's folder without its slash: redirected here, as Mono's own redirect loses the port
+      if (-d \$request_filename) { rewrite [^/]\$ \$uri/ permanent; }
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";
       fastcgi_param SERVER_NAME \$host;

@@ -21,11 +21,12 @@ after(async () => {
 });
 
 // The web part page as a user, with the tree shown (without a licence one page in 16 is the placeholder)
-async function open(user) {
+async function open(user, page = '/default.aspx') {
     const context = await browser.newContext({ httpCredentials: { username: user, password: user } });
-    const page = await context.newPage();
+    const path = page;
+    page = await context.newPage();
     for (let i = 0; i < 20; i++) {
-        await page.goto(url + '/default.aspx');
+        await page.goto(url + path);
         if (await page.locator('.jalneraNavTV').count()) break;
     }
     await loaded(page);
@@ -103,5 +104,77 @@ test('the settings dialog saves a change that shows in the tree', async () => {
     await page.screenshot({ path: path.join(shots, 'tree-after-settings.png') });
 
     await service(page, 'SetConfig', { id: wp, config: { Mode: '0' } });
+    await page.context().close();
+});
+
+// Drags a node onto the upper edge of another node: before it, among the same siblings
+async function drag(page, title, before) {
+    const from = await node(page, title).locator(':scope > .jstree-anchor').boundingBox();
+    const to = await node(page, before).locator(':scope > .jstree-anchor').boundingBox();
+    await page.mouse.move(from.x + 10, from.y + from.height / 2);
+    await page.mouse.down();
+    await page.mouse.move(from.x + 20, from.y + from.height / 2, { steps: 5 });
+    await page.mouse.move(to.x + 10, to.y + 2, { steps: 10 });
+    await page.mouse.up();
+}
+
+test('a user whom AllowSort allows drags a node among its siblings', async () => {
+    const admin = await open('admin');
+    const sorted = admin.waitForResponse((r) => r.url().includes('/Sort?'));
+    await drag(admin, 'Tasks', 'HR');
+    await sorted;
+    await admin.reload();
+    await loaded(admin);
+    assert.deepStrictEqual(await titles(admin), ['Tasks', 'HR', 'IT', 'Documents']);
+    await admin.screenshot({ path: path.join(shots, 'tree-sorted.png') });
+    await admin.click('.jalneraNavTVTBBtn-clearsort');
+    await admin.waitForFunction(() => document.querySelector('.jalneraNavTV .jstree-anchor').textContent === 'HR');
+
+    await service(admin, 'SetConfig', { id: wp, config: { AllowSort: 1 } });
+    const reader = await open('reader');
+    await drag(reader, 'Tasks', 'HR');
+    await reader.waitForTimeout(500);
+    assert.deepStrictEqual(await titles(reader), ['HR', 'IT', 'Documents', 'Tasks']);
+    await service(admin, 'SetConfig', { id: wp, config: { AllowSort: 3 } });
+    await admin.context().close();
+    await reader.context().close();
+});
+
+test('the embed code shows the tree in a frame sized to it', async () => {
+    const admin = await open('admin');
+    const settings = await (await admin.request.get(url + '/_layouts/15/jalneraNav/TreeViewSettings.aspx?wpid=' + wp)).text();
+    const code = settings.match(/IFrame Embed Code:\s*-+\s*([\s\S]*?)\s*-{10,}/)[1]
+        .replace(/&lt;/g, '<').replace(/&gt;/g, '>').replace(/&#39;/g, "'").replace(/&quot;/g, '"').replace(/&amp;/g, '&');
+    const page = admin;
+    let frame;
+    for (let i = 0; i < 20; i++) {
+        await page.setContent('<html><body>' + code + '</body></html>');
+        frame = page.frameLocator('iframe');
+        await frame.locator('.jalneraNavTVTB, .jalneraNavTV').first().waitFor();
+        if (await frame.locator('.jalneraNavTV').count()) break;
+    }
+    const height = () => page.evaluate(() => document.querySelector('iframe').style.height);
+    await page.waitForFunction(() => document.querySelector('iframe').style.height !== '200px');
+    const closed = await height();
+    await frame.locator('.jstree-node:has(> .jstree-anchor:text("HR")) > .jstree-ocl').click();
+    await page.waitForFunction((h) => document.querySelector('iframe').style.height !== h, closed);
+    assert.ok(parseInt(await height()) > parseInt(closed));
+    await page.screenshot({ path: path.join(shots, 'tree-embedded.png') });
+    await frame.locator('.jstree-node:has(> .jstree-anchor:text("HR")) > .jstree-ocl').click();
+    await page.waitForResponse((r) => r.url().includes('/CloseNode'));
+    await page.context().close();
+});
+
+test("a web's node opens that web's page with the node selected", async () => {
+    const page = await open('admin');
+    await service(page, 'SetConfig', { id: wp, config: { RootWeb: '0' } });
+    await page.reload();
+    await loaded(page);
+    await node(page, 'HR').locator(':scope > .jstree-anchor').click();
+    await page.waitForURL(url + '/hr/');
+    await loaded(page);
+    assert.deepStrictEqual(await page.locator('.jalneraNavTV .jstree-clicked').allInnerTexts(), ['HR']);
+    await page.screenshot({ path: path.join(shots, 'tree-web-page.png') });
+    await service(page, 'SetConfig', { id: wp, config: { RootWeb: '1' } });
     await page.context().close();
 });

@@ -24,13 +24,22 @@
         });
     }
 
+    // In the embedding frame (ajaxload.ashx?cmd=frame) the page posts its size to the embedding page's listener
+    function postSize() {
+        if (window.frameid && window.parent !== window)
+            window.parent.postMessage(window.frameid + ';' + document.documentElement.offsetHeight + ';' + document.documentElement.scrollWidth, '*');
+    }
+
     function build(wpid) {
         var t = trees[wpid], el = $('#TV' + wpid);
         if (el.jstree(true)) el.jstree('destroy');
         $('#TVLoading' + wpid).show();
         el.jstree({
+            // users whose level AllowSort allows drag a node to another place among its siblings
+            plugins: t.init.AllowSort ? ['dnd'] : [],
             core: {
                 multiple: true,
+                check_callback: function (op, node, parent) { return op === 'move_node' && parent.id === node.parent; },
                 data: function (node, done) {
                     var path = node.id === '#' ? '' : node.data.path;
                     $.ajax({
@@ -41,6 +50,13 @@
             }
         }).on('loaded.jstree', function () {
             $('#TVLoading' + wpid).hide();
+            postSize();
+        }).on('after_open.jstree after_close.jstree', postSize
+        ).on('move_node.jstree', function (e, d) {
+            $.ajax({
+                url: service(wpid, 'Sort'), cache: false,
+                data: { id: wpid, node: d.parent === '#' ? '0' : d.instance.get_node(d.parent).data.path, sortnode: d.node.data.id + '.' + d.position, filterselect: t.filter, config: '' }
+            });
         }).on('close_node.jstree', function (e, d) {
             $.ajax({ url: service(wpid, 'CloseNode'), cache: false, data: { id: wpid, node: d.node.data.id, config: '' } });
         }).on('activate_node.jstree', function (e, d) {

@@ -108,6 +108,7 @@ namespace dalroTo
 
                 MyHtmlForm.EnableViewState = true;
                 MyPage.Controls.Add(MyHtmlForm);
+                MyHtmlForm.Controls.Add(new ScriptManager());
                 ChildControlsCreater.CreateControlsNOUPDATEPANEL(MyPage, GetRootURL(), MyHtmlForm.Controls, wpid, true);
 
                 MyPage.Controls.Add(new LiteralControl("</body></html>"));
