@@ -21,17 +21,18 @@ after(async () => {
 });
 
 // The web part page as a user, with the tree shown (without a licence one page in 16 is the placeholder)
-async function open(user, page = '/default.aspx') {
+async function open(user) {
     const context = await browser.newContext({ httpCredentials: { username: user, password: user } });
-    const path = page;
-    page = await context.newPage();
-    for (let i = 0; i < 20; i++) {
-        await page.goto(url + path);
-        if (await page.locator('.jalneraNavTV').count()) break;
-    }
-    await loaded(page);
+    const page = await context.newPage();
+    await page.goto(url + '/default.aspx');
+    await shown(page);
     return page;
 }
+
+const shown = async (page) => {
+    for (let i = 0; i < 20 && !(await page.locator('.jalneraNavTV').count()); i++) await page.reload();
+    await loaded(page);
+};
 
 const loaded = (page) => page.waitForFunction(() => document.querySelector('.jalneraNavTV .jstree-anchor') && !document.querySelector('.jalneraNavTV .jstree-loading'));
 const titles = (page) => page.locator('.jalneraNavTV .jstree-anchor:visible').allInnerTexts();
@@ -62,7 +63,7 @@ test('an opened node shows its children and is still open after a reload', async
     assert.deepStrictEqual(await titles(page), ['HR', 'Jobs', 'Policies', 'IT', 'Documents', 'Tasks']);
 
     await page.reload();
-    await loaded(page);
+    await shown(page);
     assert.deepStrictEqual(await titles(page), ['HR', 'Jobs', 'Policies', 'IT', 'Documents', 'Tasks']);
     await page.screenshot({ path: path.join(shots, 'tree-reopened.png') });
 
@@ -124,7 +125,7 @@ test('a user whom AllowSort allows drags a node among its siblings', async () =>
     await drag(admin, 'Tasks', 'HR');
     await sorted;
     await admin.reload();
-    await loaded(admin);
+    await shown(admin);
     assert.deepStrictEqual(await titles(admin), ['Tasks', 'HR', 'IT', 'Documents']);
     await admin.screenshot({ path: path.join(shots, 'tree-sorted.png') });
     await admin.click('.jalneraNavTVTBBtn-clearsort');
@@ -169,10 +170,10 @@ test("a web's node opens that web's page with the node selected", async () => {
     const page = await open('admin');
     await service(page, 'SetConfig', { id: wp, config: { RootWeb: '0' } });
     await page.reload();
-    await loaded(page);
+    await shown(page);
     await node(page, 'HR').locator(':scope > .jstree-anchor').click();
     await page.waitForURL(url + '/hr/');
-    await loaded(page);
+    await shown(page);
     assert.deepStrictEqual(await page.locator('.jalneraNavTV .jstree-clicked').allInnerTexts(), ['HR']);
     await page.screenshot({ path: path.join(shots, 'tree-web-page.png') });
     await service(page, 'SetConfig', { id: wp, config: { RootWeb: '1' } });
