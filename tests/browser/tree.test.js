@@ -67,8 +67,9 @@ test('an opened node shows its children and is still open after a reload', async
     assert.deepStrictEqual(await titles(page), ['HR', 'Jobs', 'Policies', 'IT', 'Documents', 'Tasks']);
     await page.screenshot({ path: path.join(shots, 'tree-reopened.png') });
 
+    const closed = page.waitForResponse((r) => r.url().includes('/CloseNode'));
     await node(page, 'HR').locator(':scope > .jstree-ocl').click();
-    await page.waitForResponse((r) => r.url().includes('/CloseNode'));
+    await closed;
     await page.context().close();
 });
 
@@ -161,8 +162,9 @@ test('the embed code shows the tree in a frame sized to it', async () => {
     await page.waitForFunction((h) => document.querySelector('iframe').style.height !== h, closed);
     assert.ok(parseInt(await height()) > parseInt(closed));
     await page.screenshot({ path: path.join(shots, 'tree-embedded.png') });
+    const closing = page.waitForResponse((r) => r.url().includes('/CloseNode'));
     await frame.locator('.jstree-node:has(> .jstree-anchor:text("HR")) > .jstree-ocl').click();
-    await page.waitForResponse((r) => r.url().includes('/CloseNode'));
+    await closing;
     await page.context().close();
 });
 
