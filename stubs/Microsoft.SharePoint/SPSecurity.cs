@@ -27,6 +27,7 @@ namespace Microsoft.SharePoint
         public delegate void CodeToRunElevated();
 
         [ThreadStatic] static int elevation;
+        [ThreadStatic] static List<Action> afterEvents;
 
         internal static bool Elevated { get { return elevation > 0; } }
 
@@ -34,7 +35,24 @@ namespace Microsoft.SharePoint
         {
             elevation++;
             try { secureCode(); }
-            finally { elevation--; }
+            finally
+            {
+                elevation--;
+                List<Action> due = afterEvents;
+                if (elevation == 0 && due != null)
+                {
+                    afterEvents = null;
+                    due.ForEach(fire => fire());
+                }
+            }
+        }
+
+        // SharePoint runs after-events (ItemAdded, ItemUpdated) asynchronously, after the change: here changes
+        // made in elevated code fire them when the outermost elevated block has ended
+        internal static void After(Action fire)
+        {
+            if (!Elevated) fire();
+            else (afterEvents ?? (afterEvents = new List<Action>())).Add(fire);
         }
     }
 
@@ -98,7 +116,7 @@ namespace Microsoft.SharePoint
                 Type t = System.Reflection.Assembly.Load(d.Assembly).GetType(d.Class, true);
                 SPItemEventReceiver receiver = (SPItemEventReceiver)Activator.CreateInstance(t, true);
                 SPItemEventProperties properties = new SPItemEventProperties { ListItem = item, SiteId = list.ParentWeb.Site.ID };
-                t.GetMethod(type.ToString()).Invoke(receiver, new object[] { properties });
+                SPSecurity.After(() => t.GetMethod(type.ToString()).Invoke(receiver, new object[] { properties }));
             }
         }
 

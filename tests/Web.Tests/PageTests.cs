@@ -83,6 +83,7 @@ namespace Web.Tests
             var nodes = Nodes("admin", "/", "JNodes?id=" + WebPart + "&node=0");
             Assert.Equal("HR,IT,Documents,Tasks", string.Join(",", nodes.Select(n => n.title)));
             Assert.Equal(1, nodes[0].state);
+            Assert.Equal(1, Nodes("editor", "/", "JNodes?id=" + WebPart + "&node=0")[0].state);
         }
 
         [Fact]
