@@ -98,6 +98,16 @@ namespace LicenseManager.Tests
             Application.DoEvents();
         }
 
+        // Points LicenseClient at a port where no licence server listens while the action runs
+        static void WithoutLicenseServer(Action action)
+        {
+            var address = typeof(Form1).Assembly.GetType("LicenseClient").GetField("ServerAddress");
+            object before = address.GetValue(null);
+            address.SetValue(null, "http://127.0.0.1:9");
+            try { action(); }
+            finally { address.SetValue(null, before); }
+        }
+
         [Fact]
         public void EnvironmentTabListsTheFarmServersAndLicenseFarm()
         {
@@ -167,6 +177,9 @@ namespace LicenseManager.Tests
             Assert.Equal("This license is not a valid key", status.Text);
             lock (server.Requests) Assert.Contains("\"action\":\"register\",\"environmentkey\":\"" + FarmId + "\",\"key\":\"12345678-ABCD-4EF0-9123-456789ABCDEF\"", server.Requests.ToString());
 
+            WithoutLicenseServer(() => Register("12345678-ABCD-4EF0-9123-456789ABCDEF"));
+            Assert.Contains("Connection refused", status.Text);
+
             Assert.Equal(before, File.ReadAllText(FarmFile));
             Assert.Single(Control<ListView>("lvLicenses").Items);
         }
@@ -207,6 +220,10 @@ namespace LicenseManager.Tests
             lock (server.Requests) Assert.Contains("\"key\":\"11111111-2222-3333-4444-555555555555\"", server.Requests.ToString());
             Assert.Equal(before, File.ReadAllText(FarmFile));
             Assert.Equal("Other Product", Control<ListView>("lvLicenses").Items[0].Text);
+
+            WithoutLicenseServer(() => Control<Button>("buttonMailKeyrequest").PerformClick());
+            Assert.Contains("Connection refused", Control<TextBox>("textBoxStatus").Text);
+            Assert.Equal(before, File.ReadAllText(FarmFile));
         }
 
         [Fact]
@@ -226,7 +243,7 @@ namespace LicenseManager.Tests
             typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                 .Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
 
-            string url = "http://127.0.0.1:8096/client/license/ml=12345678-ABCD-4EF0-9123-456789ABCDEF&ml=" + FarmId;
+            string url = "http://127.0.0.1:8096/client/license/ml=12345678-ABCD-4EF0-9123-456789ABCDEF&environmentkey=" + FarmId;
             Assert.Equal(url, Clipboard.GetDataObject().GetData(DataFormats.Text));
             for (int i = 0; i < 50 && !File.Exists(opened); i++) Thread.Sleep(100);
             Assert.Equal(url, File.ReadAllText(opened).Trim());

@@ -100,7 +100,9 @@ namespace License_Manager
             if (!String.IsNullOrEmpty(LicenseConfig.KeyServer)) { m.environmentkey = LicenseConfig.KeyServer; }
             SetMessage = "Please wait...";
             this.Refresh();
-            MessageInObject mio = LicenseClient.SendLicenseRequest(m);
+            MessageInObject mio;
+            try { mio = LicenseClient.SendLicenseRequest(m); }
+            catch (Exception ex) { SetMessage = ex.Message; return; }
 
             if (mio.message == "success")
             {
@@ -141,7 +143,7 @@ namespace License_Manager
             if (!String.IsNullOrEmpty(LicenseConfig.KeyServer))
             {
                 if (!String.IsNullOrEmpty(url)) { url += "&"; }
-                url += "ml=" + Uri.EscapeDataString(LicenseConfig.KeyServer);
+                url += "environmentkey=" + Uri.EscapeDataString(LicenseConfig.KeyServer);
             }
             url = LicenseClient.ServerAddress + LicenseClient.PurchaseAddress + url;
             Clipboard.SetDataObject(url);
@@ -189,7 +191,9 @@ namespace License_Manager
             m.action = "register";
             m.key = l.key;
             if (!String.IsNullOrEmpty(LicenseConfig.KeyServer)) { m.environmentkey = LicenseConfig.KeyServer; }
-            MessageInObject mio = LicenseClient.SendLicenseRequest(m);
+            MessageInObject mio;
+            try { mio = LicenseClient.SendLicenseRequest(m); }
+            catch (Exception ex) { SetMessage = ex.Message; return; }
             if (mio.message == "success")
             {
                 string value;
