@@ -46,6 +46,10 @@ namespace dalroTo
 
 		public void Cleanup()
 		{
+			foreach (Tree tree in trees)
+			{
+				tree.Dispose();
+			}
 			foreach (KeyValuePair<string, SPWeb> kvp in cachedwebs)
 			{
 				try

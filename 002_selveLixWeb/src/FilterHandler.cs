@@ -92,8 +92,9 @@ namespace dalroTo
 						{
 							SPList MyMRUList = EnshureMRUList(ElevatedWeb);
 							SPQuery MyQuery = new SPQuery();
-							MyQuery.Query = "<Where><Eq><FieldRef Name='WebPart'/><Value Type='Text'>" + System.Security.SecurityElement.Escape(_WebPart) + "</Value></Eq></Where>";
-							SPListItemCollection MyCollection = MyMRUList.GetItems(MyQuery);
+							MyQuery.Query = "<Where><Eq><FieldRef Name='WebPart'/><Value Type='Text'>" + System.Security.SecurityElement.Escape(WebPartContext) + "</Value></Eq></Where>";
+							// A handler without a user (the settings page, the deleted web part) clears every user's items
+							SPListItemCollection MyCollection = String.IsNullOrEmpty(UserContext) ? MyMRUList.GetItems(MyQuery) : GetQueryCollection2(ElevatedWeb);
 							ElevatedWeb.AllowUnsafeUpdates = true;
 							if (MyCollection.Count > 0)
 							{

@@ -75,6 +75,8 @@ namespace selveLix
                 if (Config.ConfigProperties.ContainsKey("SitesOnly"))
                 {
                     HasItems = false;
+                    // The elevated webs are checked for the rights of the current user, not of the system account
+                    string login = web.CurrentUser.LoginName;
 
                     SPSecurity.CodeToRunElevated elevatedGetListItems =
                         new SPSecurity.CodeToRunElevated(delegate()
@@ -84,7 +86,8 @@ namespace selveLix
                                 {
                                     foreach (SPWeb siteitem in subsite.Webs)
                                     {
-                                        if (siteitem.DoesUserHavePermissions(SPBasePermissions.Open))
+                                        using (siteitem)
+                                        if (siteitem.DoesUserHavePermissions(login, SPBasePermissions.Open))
                                         {
                                             HasItems = true;
                                             break;

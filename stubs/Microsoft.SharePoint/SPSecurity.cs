@@ -69,14 +69,20 @@ namespace Microsoft.SharePoint
 
         public static SPBasePermissions Current
         {
-            get
-            {
-                if (SPSecurity.Elevated) return SPBasePermissions.FullMask;
-                SPFarm farm = SPFarm.Local;
-                string login = CurrentLogin;
-                return farm != null && farm.Users.ContainsKey(login) ? farm.Users[login].Rights : 0;
-            }
+            get { return SPSecurity.Elevated ? SPBasePermissions.FullMask : Of(CurrentLogin); }
         }
+
+        // The rights of a user, whoever runs the code
+        public static SPBasePermissions Of(string login)
+        {
+            SPFarm farm = SPFarm.Local;
+            return farm != null && farm.Users.ContainsKey(login) ? farm.Users[login].Rights : 0;
+        }
+    }
+
+    public class SPUser
+    {
+        public string LoginName { get; internal set; }
     }
 
     public enum SPEventReceiverType { ItemAdded = 10001, ItemUpdated = 10002 }

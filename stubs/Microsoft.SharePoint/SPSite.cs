@@ -141,6 +141,14 @@ namespace Microsoft.SharePoint
             return (SPUserRights.Current & permissions) == permissions;
         }
 
+        public bool DoesUserHavePermissions(string login, SPBasePermissions permissions)
+        {
+            return (SPUserRights.Of(login) & permissions) == permissions;
+        }
+
+        // The request's user: the webs here are shared, not opened for a user
+        public SPUser CurrentUser { get { return new SPUser { LoginName = SPUserRights.CurrentLogin }; } }
+
         // The list that holds the url: its root folder, a folder or a form of it
         public SPList GetList(string url)
         {

@@ -21,6 +21,13 @@ namespace Web.Tests
             if (store == "sort") ((SortHandler)SortHandlerFactory.GetSortHandler(SiteId, wp, user, save, readOnly)).AddToSortList("ROOT", node);
         }
 
+        static void Clear(string store, string wp, string user, int save)
+        {
+            if (store == "state") State(wp, user, save).ClearAll();
+            if (store == "filter") ((FilterHandler)FilterHandlerFactory.GetFilterHandler(SiteId, wp, user, save, false)).ClearAll();
+            if (store == "sort") ((SortHandler)SortHandlerFactory.GetSortHandler(SiteId, wp, user, save, false)).ClearAll();
+        }
+
         static bool Has(string store, string wp, string user, int save, string node)
         {
             if (store == "state") return State(wp, user, save).IsNodeInMRUList(node);
@@ -67,6 +74,57 @@ namespace Web.Tests
             Add(store, wp, "alice", 0, true, "W1");
             Assert.False(Has(store, wp, "alice", 4, "W1"));
             Assert.False(Has(store, wp, "alice", 0, "W1"));
+        }
+
+        // A user's clear (ClearFilter, ClearSort) clears that user's context; a handler without a user, as the
+        // settings page's links build it, clears the items of every user of the web part or of all web parts
+        [Theory]
+        [InlineData("state", 0)]
+        [InlineData("state", 2)]
+        [InlineData("filter", 0)]
+        [InlineData("filter", 2)]
+        [InlineData("sort", 0)]
+        [InlineData("sort", 2)]
+        public void ClearingAUsersStoreLeavesTheOtherUsers(string store, int save)
+        {
+            string wp = NewWebPart();
+            Add(store, wp, "alice", save, false, "W2");
+            Add(store, wp, "bob", save, false, "W3");
+
+            Clear(store, wp, "alice", save);
+            Assert.False(Has(store, wp, "alice", save, "W2"));
+            Assert.True(Has(store, wp, "bob", save, "W3"));
+
+            Clear(store, save == 0 ? wp : "AllWebParts", "", 0);
+            Assert.False(Has(store, wp, "bob", save, "W3"));
+        }
+
+        // Cached handlers are refreshed by an item's event while other requests create handlers
+        [Theory]
+        [InlineData("state")]
+        [InlineData("filter")]
+        [InlineData("sort")]
+        public void HandlersAreRefreshedWhileOthersAreCreated(string store)
+        {
+            string wp = NewWebPart();
+            for (int i = 0; i < 5; i++) Has(store, wp, "user" + i, 0, "W1");
+            Exception failed = null;
+            var refresh = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    for (int i = 0; i < 20; i++)
+                    {
+                        if (store == "state") MRUHandlerFactory.RefreshSiteWebPart(SiteId, wp);
+                        if (store == "filter") FilterHandlerFactory.RefreshSiteWebPart(GlobalFilterSiteId, wp);
+                        if (store == "sort") SortHandlerFactory.RefreshSiteWebPart(SiteId, wp);
+                    }
+                }
+                catch (Exception e) { failed = e; }
+            });
+            refresh.Start();
+            while (refresh.IsAlive) Has(store, NewWebPart(), "alice", 0, "W1");
+            Assert.Null(failed);
         }
 
         [Fact]
@@ -123,13 +181,14 @@ namespace Web.Tests
         {
             string wp = NewWebPart();
             var config = (ConfigHandler)ConfigHandlerFactory.GetConfigHandler(SiteId, wp);
-            OutsideRequest(() => config.SetConfigJSON("{\"ShowTopWeb\":true,\"ExpandDepth\":2,\"TopNode\":\"Start\",\"Unknown\":1}"));
+            OutsideRequest(() => config.SetConfigJSON("{\"ShowTopWeb\":true,\"ExpandDepth\":2,\"TopNode\":\"Start\",\"ShowFolderChildren\":false,\"Unknown\":1}"));
             ConfigHandlerFactory.WriteConfig(SiteId, wp, config, true);
 
             var read = new ConfigHandler(SiteId, wp);
             Assert.True(read.ShowTopWeb);
             Assert.Equal(2, read.ExpandDepth);
             Assert.Equal("Start", read.TopNode);
+            Assert.Equal(1u + 16u, read.FilterValue);
             OutsideRequest(() => Assert.Contains("\"TopNode\":\"Start\"", read.GetConfigJSON(true)));
 
             var temporary = new ConfigHandler(read);

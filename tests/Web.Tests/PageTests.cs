@@ -97,14 +97,22 @@ namespace Web.Tests
             Assert.Contains("<option value=\"/hr/jobs\">.... Jobs</option>", html);
             foreach (string page in new[] { "Page1", "Page2", "Page3", "Page4", "Page5" })
                 Assert.Matches("<div id=\"Settings_" + page + "\" class=\"jalneraNavSettingsPage\">\\s*<TABLE", html);
+
+            // a site collection that the lookup found and Save stored
+            Post("admin", "SetConfig", "{\"id\":\"" + id + "\",\"config\":{\"RootCollection\":\"/sites/team\",\"RootWeb\":\"0\"}}");
+            html = Page("admin", Settings + id);
+            Assert.Contains("<option selected=\"selected\" value=\"/sites/team\">/sites/team</option>", html);
+            Assert.DoesNotContain(".... Jobs", html);
         }
 
         [Fact]
         public void SettingsPostbacksRefreshWhatDependsOnThem()
         {
             string id = "p" + Guid.NewGuid().ToString("N");
-            Post("admin", "SetConfig", "{\"id\":\"Global3\",\"config\":{\"TopNode\":\"Shared\"}}");
-            Assert.Contains("value=\"Shared\"", PostBack("admin", Settings + id, "Settings$lbContext", "", "Settings$lbContext=3"));
+            Post("admin", "SetConfig", "{\"id\":\"Global3\",\"config\":{\"TopNode\":\"Shared\",\"ShowIcons\":false}}");
+            string shared = PostBack("admin", Settings + id, "Settings$lbContext", "", "Settings$lbContext=3");
+            Assert.Contains("value=\"Shared\"", shared);
+            Assert.Matches("type=\"checkbox\" name=\"[^\"]*\" /><label for=\"[^\"]*\">Show icons</label>", shared);
 
             Assert.DoesNotContain("Settings$lbRootWeb", PostBack("admin", Settings + id, "Settings$lbMode", "", "Settings$lbMode=1"));
 
@@ -123,6 +131,7 @@ namespace Web.Tests
             string id = "p" + Guid.NewGuid().ToString("N");
             string answer = PostBack("admin", Settings + id, "Settings$UpdatePanel1", "save", "Settings$lbMode=1");
             Assert.Contains("TreeViewSettingsOk_Click('" + id + "');", answer);
+            Assert.Contains("TreeViewSettingsOk_Click('O\\u0027Neil');", PostBack("admin", Settings + "O%27Neil", "Settings$UpdatePanel1", "save"));
             Assert.Contains("\\\"Mode\\\":\\\"1\\\"", Get("admin", "/", "GetConfig?id=" + id));
             Assert.Equal(new[] { "Portal", "Team" }, Nodes("admin", "/", "JNodes?id=" + id + "&node=0").Select(n => n.title.Replace("Example: ", "")).ToArray());
             Assert.Equal(new[] { "Refresh", "Filter", "Clear filter", "Clear sort order" }, Buttons(Tree("reader", "/_layouts/15/jalneraNav/ajaxload.ashx?cmd=control&wpid=" + id)));

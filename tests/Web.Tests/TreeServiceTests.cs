@@ -70,6 +70,7 @@ namespace Web.Tests
             string config = Config("{\"ShowQuickNav\":true,\"ShowGlobalNav\":true}");
             List<Jnode> root = JNodes(Id(), "0", config);
             Assert.Equal(new[] { "Portal", "Home", "Help", "HR", "IT", "Documents", "Tasks" }, Titles(root));
+            Assert.Equal("https://help.example/", root[2].href);
             Assert.Equal(new[] { "HR" }, Titles(JNodes(Id(), root[0].id, config)));
             Assert.Equal(new[] { "News" }, Titles(JNodes(Id(), root[1].id, config)));
 

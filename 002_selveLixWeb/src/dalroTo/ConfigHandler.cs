@@ -1200,10 +1200,10 @@ namespace dalroTo
             this.AllowSort = Get("AllowSort", this._AllowSort);
 
             this._FilterValue = 27;
-            if (!this.ShowDocLibChildren) { this._FilterValue -= 8 + 16; }
-            if (!this.ShowFolderChildren) { this._FilterValue -= 8 + 4 + 2; }
-            if (!this.ShowListChildren) { this._FilterValue -= 2; }
-            if (!this.ShowWebChildren) { this._FilterValue -= 1; }
+            if (!this.ShowDocLibChildren) { this._FilterValue &= ~(uint)(8 + 16); }
+            if (!this.ShowFolderChildren) { this._FilterValue &= ~(uint)(8 + 4 + 2); }
+            if (!this.ShowListChildren) { this._FilterValue &= ~(uint)(2); }
+            if (!this.ShowWebChildren) { this._FilterValue &= ~(uint)(1); }
 
         }
 

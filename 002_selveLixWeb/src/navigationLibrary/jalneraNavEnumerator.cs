@@ -198,7 +198,7 @@ namespace selveLix {
                         SiteId = Guid.Empty,
                         WebId = Guid.Empty,
                         title = myteam.Title,
-                        url = selectedSiteUrl + myteam.Url,
+                        url = (myteam.Url.Contains("://") ? "" : selectedSiteUrl.TrimEnd('/')) + myteam.Url, // external links stay as they are
                         icon = "/_layouts/15/jalneraNav/link.png",
                         CollectionUrl = "",
                         AppUrl = "",

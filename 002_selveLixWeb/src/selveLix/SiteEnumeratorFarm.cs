@@ -105,6 +105,8 @@ namespace selveLix
             if (properties != null && Config.ConfigProperties.ContainsKey("SitesOnly"))
             {
                 HasItems = EmbeddedData.GetInt(1) != 0;
+                // The elevated webs are checked for the rights of the current user, not of the system account
+                string login = web.CurrentUser.LoginName;
                 if (elevsec == null)
                 {
                     elevsec = new SPSecurity.CodeToRunElevated(() =>
@@ -115,7 +117,8 @@ namespace selveLix
                             {
                                 foreach (SPWeb subweb in elevweb.Webs)
                                 {
-                                    if (subweb.DoesUserHavePermissions((SPBasePermissions)(long)EmbeddedData.GetInt(2)))
+                                    using (subweb)
+                                    if (subweb.DoesUserHavePermissions(login, (SPBasePermissions)(long)EmbeddedData.GetInt(2)))
                                     {
                                         HasItems = EmbeddedData.GetInt(0) != 0;
                                         break;

@@ -29,9 +29,12 @@ namespace dalroTo
             }
         }
 
+        // The handlers are refreshed outside the lock: a refresh waits for a handler that is storing its list
         public static void RefreshAll()
         {
-            foreach (KeyValuePair<string, SortHandler> mruh in mrus)
+            List<KeyValuePair<string, SortHandler>> handlers;
+            lock (createLock) { handlers = new List<KeyValuePair<string, SortHandler>>(mrus); }
+            foreach (KeyValuePair<string, SortHandler> mruh in handlers)
             {
                 mruh.Value.Refresh();
             }
@@ -39,7 +42,9 @@ namespace dalroTo
 
         public static void RefreshSiteWebPart(string SiteID, string WebPart)
         {            
-            foreach (KeyValuePair<string, SortHandler> mruh in mrus)
+            List<KeyValuePair<string, SortHandler>> handlers;
+            lock (createLock) { handlers = new List<KeyValuePair<string, SortHandler>>(mrus); }
+            foreach (KeyValuePair<string, SortHandler> mruh in handlers)
             {                
                 if (mruh.Key.StartsWith(SiteID + WebPart))
                     mruh.Value.Refresh();

@@ -19,14 +19,17 @@ namespace dalroTo
                 {
                     mrus[Url].Refresh();
                 }
-            }
 
-            return mrus[Url];
+                return mrus[Url];
+            }
         }
 
+        // The handlers are refreshed outside the lock: a refresh waits for a handler that is storing its list
         public static void RefreshAll()
         {
-            foreach (KeyValuePair<string, FilterHandler> p in mrus)
+            List<KeyValuePair<string, FilterHandler>> handlers;
+            lock (createLock) { handlers = new List<KeyValuePair<string, FilterHandler>>(mrus); }
+            foreach (KeyValuePair<string, FilterHandler> p in handlers)
             {
                 p.Value.Refresh();
 
@@ -34,7 +37,9 @@ namespace dalroTo
         }
         public static void RefreshSiteWebPart(string SiteID, string WebPart)
         {
-            foreach (KeyValuePair<string, FilterHandler> p in mrus)
+            List<KeyValuePair<string, FilterHandler>> handlers;
+            lock (createLock) { handlers = new List<KeyValuePair<string, FilterHandler>>(mrus); }
+            foreach (KeyValuePair<string, FilterHandler> p in handlers)
             {
                 if (p.Key.StartsWith(SiteID + WebPart))
                 {

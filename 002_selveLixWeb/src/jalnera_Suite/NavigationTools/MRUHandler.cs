@@ -358,8 +358,9 @@ namespace dalroTo
 			{
 				SPList mRUList = EnshureMRUList(ElevatedWeb);
 				SPQuery query = new SPQuery();
-				query.Query = "<Where><Eq><FieldRef Name='WebPart'/><Value Type='Text'>" + SecurityElement.Escape(this._WebPart) + "</Value></Eq></Where>";
-				SPListItemCollection itemcoll = mRUList.GetItems(query);
+				query.Query = "<Where><Eq><FieldRef Name='WebPart'/><Value Type='Text'>" + SecurityElement.Escape(WebPartContext) + "</Value></Eq></Where>";
+				// A handler without a user (the settings page, the deleted web part) clears every user's items
+				SPListItemCollection itemcoll = string.IsNullOrEmpty(UserContext) ? mRUList.GetItems(query) : GetQueryCollection2(ElevatedWeb);
 				// Allow Web change
 				ElevatedWeb.AllowUnsafeUpdates = true;
 				if (itemcoll.Count > 0)

@@ -91,6 +91,8 @@ namespace selveLix
             if (Config.ConfigProperties != null && Config.ConfigProperties.ContainsKey("SitesOnly"))
             {
                 HasItems = false;
+                // The elevated webs are checked for the rights of the current user, not of the system account
+                string login = web.CurrentUser.LoginName;
                 SPSecurity.CodeToRunElevated FctGet = delegate ()
                 {
                     using (SPSite ElevatedSite = new SPSite(web.Site.ID))
@@ -98,7 +100,8 @@ namespace selveLix
                     {
                         foreach (SPWeb item in ElevatedWeb.Webs)
                         {
-                            if (item.DoesUserHavePermissions(SPBasePermissions.Open))
+                            using (item)
+                            if (item.DoesUserHavePermissions(login, SPBasePermissions.Open))
                             {
                                 HasItems = true;
                                 break;

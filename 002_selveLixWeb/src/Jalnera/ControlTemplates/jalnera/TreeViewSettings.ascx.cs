@@ -237,7 +237,7 @@ namespace dalroTo.ControlTemplates
                     SaveTheProperties();
 
                     // Do client side closing of Modal popup
-                    System.Web.UI.ScriptManager.RegisterStartupScript(this.Page, this.GetType(), "CloseDialog", "TreeViewSettingsOk_Click('" + WpID + "');", true);
+                    System.Web.UI.ScriptManager.RegisterStartupScript(this.Page, this.GetType(), "CloseDialog", "TreeViewSettingsOk_Click('" + SPHttpUtility.EcmaScriptStringLiteralEncode(WpID) + "');", true);
                 }
             }
         }
@@ -1548,10 +1548,14 @@ namespace dalroTo.ControlTemplates
                 lbMode.SelectedValue = configh.Mode;
                 cbShowCollectionURL.Checked = configh.ShowCollectionURL;
                 cbShowCollectionURLApp.Checked = configh.ShowCollectionURLApp;
+                // A site collection found by lookup is not among the options yet
+                if (lbRootCollection.Items.FindByValue(configh.RootCollection) == null)
+                    lbRootCollection.Items.Add(new ListItem(configh.RootCollection, configh.RootCollection));
                 lbRootCollection.SelectedValue = configh.RootCollection;
                 SetRootWebOptions(true);
                 cbShowTopWeb.Checked = configh.ShowTopWeb;
                 SetRootListOptions(true);
+                txRootListName.Value = configh.RootListName;
                 cbShowTopList.Checked = configh.ShowTopList;
 
                 txViewName.Value = configh.ViewName;
@@ -1591,18 +1595,41 @@ namespace dalroTo.ControlTemplates
                 cbHideUpper.Checked = configh.HideUpper;
                 cbHideSame.Checked = configh.HideSame;
                 cbShowLines.Checked = configh.ShowLines;
+
+                cbShowIcons.Checked = configh.ShowIcons;
+                lbShowIconsLevel.SelectedValue = configh.ShowIconsLevel.ToString();
+                lbShowIconsLevelDownUp.SelectedValue = configh.ShowIconsLevelDownUp.ToString();
+                cbShowIconsWeb.Checked = configh.ShowIconsWeb;
+                cbShowIconsDoc.Checked = configh.ShowIconsDoc;
+
+                cbShowHTML.Checked = configh.ShowHTML;
+                cbShowDescription.Checked = configh.ShowDescription;
                 cbShowFileAsItem.Checked = configh.ShowFileAsItem;
                 cbShowFolderAsItem.Checked = configh.ShowFolderAsItem;
+                cbPopupToolbar.Checked = configh.PopupToolbar;
+                cbHideToolbar.Checked = configh.HideToolbar;
+
+                cbNoAjaxLoader.Checked = configh.NoAjaxLoader;
 
                 cbShowListChildren.Checked = configh.ShowListChildren;
+                lbShowListLevel.SelectedValue = configh.ShowListLevel.ToString();
+                lbShowListLevelDownUp.SelectedValue = configh.ShowListLevelDownUp.ToString();
                 cbShowItemChildren.Checked = configh.ShowItemChildren;
                 cbShowWebChildren.Checked = configh.ShowWebChildren;
+                lbShowWebLevel.SelectedValue = configh.ShowWebLevel.ToString();
+                lbShowWebLevelDownUp.SelectedValue = configh.ShowWebLevelDownUp.ToString();
                 cbShowDocLibChildren.Checked = configh.ShowDocLibChildren;
+                lbShowDocLevel.SelectedValue = configh.ShowDocLevel.ToString();
+                lbShowDocLevelDownUp.SelectedValue = configh.ShowDocLevelDownUp.ToString();
                 cbShowFileChildren.Checked = configh.ShowFileChildren;
                 cbShowFolderChildren.Checked = configh.ShowFolderChildren;
                 cbHideEmptyFolders.Checked = configh.HideEmptyFolders;
                 cbShowGlobalNav.Checked = configh.ShowGlobalNav;
+                lbShowGlobalNavLevel.SelectedValue = configh.ShowGlobalNavLevel.ToString();
+                lbShowGlobalNavDownUp.SelectedValue = configh.ShowGlobalNavDownUp.ToString();
                 cbShowQuickNav.Checked = configh.ShowQuickNav;
+                lbShowQuickNavLevel.SelectedValue = configh.ShowQuickNavLevel.ToString();
+                lbShowQuickNavDownUp.SelectedValue = configh.ShowQuickNavDownUp.ToString();
 
                 txExcludeFilter.Value = configh.ExcludeFilter;
                 txExcludeFilterURL.Value = configh.ExcludeFilterURL;

@@ -24,23 +24,28 @@ namespace dalroTo
                         if (Static.MultipleWFE)
                             mrus[key].Refresh();
                     }
+                    return mrus[key];
             }finally
             {
                 if (lockTaken)
                     Monitor.Exit(createLock);
             }
-            return mrus[key];
         }
+        // The handlers are refreshed outside the lock: a refresh waits for a handler that is storing its list
         public static void RefreshAll()
         {
-           foreach (KeyValuePair<string, MRUHandler> mrupair in mrus)
+           List<KeyValuePair<string, MRUHandler>> handlers;
+           lock (createLock) { handlers = new List<KeyValuePair<string, MRUHandler>>(mrus); }
+           foreach (KeyValuePair<string, MRUHandler> mrupair in handlers)
             {
                 mrupair.Value.Refresh();
             }
         }
         public static void RefreshSiteWebPart(string SiteID, string WebPart)
         {
-            foreach (KeyValuePair<string, MRUHandler> mrupair in mrus)
+            List<KeyValuePair<string, MRUHandler>> handlers;
+            lock (createLock) { handlers = new List<KeyValuePair<string, MRUHandler>>(mrus); }
+            foreach (KeyValuePair<string, MRUHandler> mrupair in handlers)
             {
                 if (mrupair.Key.StartsWith(SiteID + WebPart))
                     mrupair.Value.Refresh();

@@ -27,8 +27,14 @@ namespace dalroTo
         }
         ~Tree()
         {
+            Dispose();
+        }
+        // The site and web that Init opened itself are released when the request's trees are cleaned up
+        public void Dispose()
+        {
             if (disposeSiteWeb)
             {
+                disposeSiteWeb = false;
                 try
                 {
                     if (selectedWeb!=null)
@@ -147,7 +153,7 @@ namespace dalroTo
                 {
                     string key = selectedWeb.ID + navNode.Id.ToString();
                     string title = navNode.Title;
-                    string url = SPHttpUtility.EcmaScriptStringLiteralEncode(selectedSiteUrl + navNode.Url);
+                    string url = SPHttpUtility.EcmaScriptStringLiteralEncode((navNode.Url.Contains("://") ? "" : selectedSiteUrl.TrimEnd('/')) + navNode.Url);
                     node = new TreeNode(title, ":NavNode:" + key, "/_layouts/15/jalneraNav/link.png", url, "");
                     totreecol.Add(node);
                     if (navNode.Children.Count > 0)

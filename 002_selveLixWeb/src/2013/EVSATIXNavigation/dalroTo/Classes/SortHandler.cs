@@ -107,8 +107,9 @@ namespace dalroTo
                             {
                                 SPList oList = EnshureMRUList(webElevated);
                                 SPQuery oQuery = new SPQuery();
-                                oQuery.Query = @"<Where><Eq><FieldRef Name='WebPart'/><Value Type='Text'>" + SecurityElement.Escape(_WebPart) + @"</Value></Eq></Where>";
-                                SPListItemCollection listItems = oList.GetItems(oQuery);
+                                oQuery.Query = @"<Where><Eq><FieldRef Name='WebPart'/><Value Type='Text'>" + SecurityElement.Escape(WebPartContext) + @"</Value></Eq></Where>";
+                                // A handler without a user (the settings page, the deleted web part) clears every user's items
+                                SPListItemCollection listItems = String.IsNullOrEmpty(UserContext) ? oList.GetItems(oQuery) : GetQueryCollection2(webElevated);
                                 webElevated.AllowUnsafeUpdates = true;
                                 if (listItems.Count > 0)
                                 {
