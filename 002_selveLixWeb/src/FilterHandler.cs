@@ -7,7 +7,7 @@ namespace dalroTo
 {
 	class FilterHandler
 	{
-		private const string MRUListName = "dalroTo_Filter";
+		private const string FilterListName = "dalroTo_Filter";
 
 		private Guid thisSiteGuid;
 		private string _WebPart;
@@ -16,13 +16,13 @@ namespace dalroTo
 		private bool StateReadonly;
 		private string WebPartContext;
 		private string UserContext;
-		private HashSet<string> MRUCache;
+		private HashSet<string> FilterCache;
 		private object rwLock;
 		private bool checkAddEventReceiver;
 
 		public FilterHandler(string SiteID, string WebPart, string User, int SSave, bool Sreadonly)
 		{
-			MRUCache = new HashSet<string>();
+			FilterCache = new HashSet<string>();
 			rwLock = new object();
 			checkAddEventReceiver = true;
 
@@ -67,7 +67,7 @@ namespace dalroTo
 			bool visible;
 			lock (rwLock)
 			{
-				visible = MRUCache.Contains(Node);
+				visible = FilterCache.Contains(Node);
 			}
 			return visible;
 		}
@@ -90,17 +90,17 @@ namespace dalroTo
 					{
 						using (SPWeb ElevatedWeb = sitecoll.OpenWeb(sitecoll.RootWeb.ID))
 						{
-							SPList MyMRUList = EnshureMRUList(ElevatedWeb);
+							SPList MyFilterList = EnsureFilterList(ElevatedWeb);
 							SPQuery MyQuery = new SPQuery();
 							MyQuery.Query = "<Where><Eq><FieldRef Name='WebPart'/><Value Type='Text'>" + System.Security.SecurityElement.Escape(WebPartContext) + "</Value></Eq></Where>";
 							// A handler without a user (the settings page, the deleted web part) clears every user's items
-							SPListItemCollection MyCollection = String.IsNullOrEmpty(UserContext) ? MyMRUList.GetItems(MyQuery) : GetQueryCollection2(ElevatedWeb);
+							SPListItemCollection MyCollection = String.IsNullOrEmpty(UserContext) ? MyFilterList.GetItems(MyQuery) : GetQueryCollection(ElevatedWeb);
 							ElevatedWeb.AllowUnsafeUpdates = true;
 							if (MyCollection.Count > 0)
 							{
-								SPListItem MyAlertItem = MyCollection[0];
-								MyAlertItem["Node"] = "";
-								MyAlertItem.SystemUpdate();
+								SPListItem MyFilterItem = MyCollection[0];
+								MyFilterItem["Node"] = "";
+								MyFilterItem.SystemUpdate();
 								while (MyCollection.Count > 1)
 								{
 									MyCollection[1].Delete();
@@ -116,14 +116,14 @@ namespace dalroTo
 
 		private void GetCache()
 		{
-			MRUCache.Clear();
+			FilterCache.Clear();
 			Microsoft.SharePoint.SPSecurity.RunWithElevatedPrivileges(delegate()
 			{
 				using (SPSite sitecoll = new SPSite(thisSiteGuid))
 				{
 					using (SPWeb ElevatedWeb = sitecoll.OpenWeb(sitecoll.RootWeb.ID))
 					{
-						GetQueryCollectionToHashSet(ElevatedWeb, MRUCache);
+						GetQueryCollectionToHashSet(ElevatedWeb, FilterCache);
 					}
 				}
 			});
@@ -162,27 +162,27 @@ namespace dalroTo
 						{
 							using (SPWeb ElevatedWeb = sitecoll.OpenWeb(sitecoll.RootWeb.ID))
 							{
-								SPListItemCollection MyCollection = GetQueryCollection2(ElevatedWeb);
+								SPListItemCollection MyCollection = GetQueryCollection(ElevatedWeb);
 								if (MyCollection.Count > 0)
 								{
 									ElevatedWeb.AllowUnsafeUpdates = true;
-									SPListItem MyAlertItem = MyCollection[0];
+									SPListItem MyFilterItem = MyCollection[0];
 
 									GetCache();
 									if (remove)
 									{
-										MRUCache.ExceptWith(newItems);
+										FilterCache.ExceptWith(newItems);
 									}
 									else
 									{
-										MRUCache.UnionWith(newItems);
+										FilterCache.UnionWith(newItems);
 									}
-									string scache = GetHashSetToString(MRUCache);
+									string scache = GetHashSetToString(FilterCache);
 
-									MyAlertItem["Node"] = scache;
+									MyFilterItem["Node"] = scache;
 									try
 									{
-										MyAlertItem.SystemUpdate();
+										MyFilterItem.SystemUpdate();
 										success = true;
 										while (MyCollection.Count > 1)
 										{
@@ -197,21 +197,21 @@ namespace dalroTo
 									GetCache();
 									if (remove)
 									{
-										MRUCache.ExceptWith(newItems);
+										FilterCache.ExceptWith(newItems);
 									}
 									else
 									{
-										MRUCache.UnionWith(newItems);
+										FilterCache.UnionWith(newItems);
 									}
 
-									SPList MyMRUList = EnshureMRUList(ElevatedWeb);
+									SPList MyFilterList = EnsureFilterList(ElevatedWeb);
 
 									ElevatedWeb.AllowUnsafeUpdates = true;
-									SPListItem MyAlertItem = MyMRUList.Items.Add();
-									MyAlertItem["WebPart"] = WebPartContext;
-									MyAlertItem["User"] = UserContext;
-									MyAlertItem["Node"] = GetHashSetToString(MRUCache);
-									MyAlertItem.Update();
+									SPListItem MyFilterItem = MyFilterList.Items.Add();
+									MyFilterItem["WebPart"] = WebPartContext;
+									MyFilterItem["User"] = UserContext;
+									MyFilterItem["Node"] = GetHashSetToString(FilterCache);
+									MyFilterItem.Update();
 									success = true;
 									ElevatedWeb.AllowUnsafeUpdates = false;
 								}
@@ -241,12 +241,12 @@ namespace dalroTo
 
 		private void GetQueryCollectionToHashSet(SPWeb ElevatedWeb, HashSet<string> hashset)
 		{
-			SPListItemCollection MyCollection = GetQueryCollection2(ElevatedWeb);
-			foreach (SPListItem MyAlertItem in MyCollection)
+			SPListItemCollection MyCollection = GetQueryCollection(ElevatedWeb);
+			foreach (SPListItem MyFilterItem in MyCollection)
 			{
-				if (!String.IsNullOrEmpty((string)MyAlertItem["Node"]))
+				if (!String.IsNullOrEmpty((string)MyFilterItem["Node"]))
 				{
-					string[] arr = ((string)MyAlertItem["Node"]).Split((char)26);
+					string[] arr = ((string)MyFilterItem["Node"]).Split((char)26);
 					foreach (var item in arr)
 					{
 						hashset.Add(item);
@@ -255,25 +255,25 @@ namespace dalroTo
 			}
 		}
 
-		private SPListItemCollection GetQueryCollection2(SPWeb ElevatedWeb)
+		private SPListItemCollection GetQueryCollection(SPWeb ElevatedWeb)
 		{
-			SPList MyMRUList = EnshureMRUList(ElevatedWeb);
+			SPList MyFilterList = EnsureFilterList(ElevatedWeb);
 			SPQuery MyQuery = new SPQuery();
 			MyQuery.Query = "<Where><And><Eq><FieldRef Name='WebPart'/><Value Type='Text'>" + System.Security.SecurityElement.Escape(WebPartContext) + "</Value></Eq><Eq><FieldRef Name='User'/><Value Type='Text'>" + System.Security.SecurityElement.Escape(UserContext) + "</Value></Eq></And></Where>";
-			return MyMRUList.GetItems(MyQuery);
+			return MyFilterList.GetItems(MyQuery);
 		}
 
-		private SPList EnshureMRUList(SPWeb ElevatedWeb)
+		private SPList EnsureFilterList(SPWeb ElevatedWeb)
 		{
 			try
 			{
-				SPList MyMRUList = ElevatedWeb.Lists[MRUListName];
+				SPList MyFilterList = ElevatedWeb.Lists[FilterListName];
 				while (checkAddEventReceiver)
 				{
 					checkAddEventReceiver = false;
 					string assemblyname = "dalroTo.FilterItemEventReceiver";
 					bool listreceiverfound = false;
-					foreach (SPEventReceiverDefinition item in MyMRUList.EventReceivers)
+					foreach (SPEventReceiverDefinition item in MyFilterList.EventReceivers)
 					{
 						if (item.Class == assemblyname)
 						{
@@ -284,7 +284,7 @@ namespace dalroTo
 					if (!listreceiverfound)
 					{
 						ElevatedWeb.AllowUnsafeUpdates = true;
-						SPEventReceiverDefinition eventReceiverDef = MyMRUList.EventReceivers.Add();
+						SPEventReceiverDefinition eventReceiverDef = MyFilterList.EventReceivers.Add();
 						eventReceiverDef.Class = assemblyname;
 						eventReceiverDef.Assembly = GetType().Assembly.FullName;
 						eventReceiverDef.SequenceNumber = 51000;
@@ -293,7 +293,7 @@ namespace dalroTo
 						ElevatedWeb.AllowUnsafeUpdates = false;
 					}
 
-					SPField TheField = MyMRUList.Fields["Node"];
+					SPField TheField = MyFilterList.Fields["Node"];
 					if (TheField.Type == SPFieldType.Text)
 					{
 						ElevatedWeb.AllowUnsafeUpdates = true;
@@ -305,36 +305,36 @@ namespace dalroTo
 					}
 				}
 
-				return MyMRUList;
+				return MyFilterList;
 			}
 			catch
 			{
 				ElevatedWeb.AllowUnsafeUpdates = true;
-				Guid newList = ElevatedWeb.Lists.Add(MRUListName, "", SPListTemplateType.GenericList);
-				SPList MyMRUList = ElevatedWeb.Lists[newList];
-				MyMRUList.Hidden = true;
-				MyMRUList.Fields.Add("WebPart", SPFieldType.Text, true);
-				MyMRUList.Fields.Add("User", SPFieldType.Text, true);
-				MyMRUList.Fields.Add("Node", SPFieldType.Note, true);
-				MyMRUList.Update();
+				Guid newList = ElevatedWeb.Lists.Add(FilterListName, "", SPListTemplateType.GenericList);
+				SPList MyFilterList = ElevatedWeb.Lists[newList];
+				MyFilterList.Hidden = true;
+				MyFilterList.Fields.Add("WebPart", SPFieldType.Text, true);
+				MyFilterList.Fields.Add("User", SPFieldType.Text, true);
+				MyFilterList.Fields.Add("Node", SPFieldType.Note, true);
+				MyFilterList.Update();
 
-				SPView MyView = MyMRUList.DefaultView;
+				SPView MyView = MyFilterList.DefaultView;
 				SPViewFieldCollection DefViewFields = MyView.ViewFields;
 				DefViewFields.Add("WebPart");
 				DefViewFields.Add("User");
 				DefViewFields.Add("Node");
 				MyView.Update();
 
-				SPField TheField = MyMRUList.Fields["WebPart"];
+				SPField TheField = MyFilterList.Fields["WebPart"];
 				TheField.Indexed = true;
 				TheField.Update();
 
-				TheField = MyMRUList.Fields["User"];
+				TheField = MyFilterList.Fields["User"];
 				TheField.Indexed = true;
 				TheField.Update();
 				ElevatedWeb.AllowUnsafeUpdates = false;
 
-				return MyMRUList;
+				return MyFilterList;
 			}
 		}
 	}

@@ -8,19 +8,19 @@ namespace dalroTo
     {
         public static object GetFilterHandler(string SiteID, string WebPart, string User, int SSave, bool Sreadonly)
         {
-            String Url = GetHashString(SiteID, WebPart, User, SSave, Sreadonly);
+            String hashstring = GetHashString(SiteID, WebPart, User, SSave, Sreadonly);
             lock (createLock)
             {
-                if (!mrus.ContainsKey(Url))
+                if (!filters.ContainsKey(hashstring))
                 {
-                    mrus.Add(Url, new FilterHandler(SiteID, WebPart,  User, SSave, Sreadonly));
+                    filters.Add(hashstring, new FilterHandler(SiteID, WebPart,  User, SSave, Sreadonly));
                 }
                 else if (Static.MultipleWFE)
                 {
-                    mrus[Url].Refresh();
+                    filters[hashstring].Refresh();
                 }
 
-                return mrus[Url];
+                return filters[hashstring];
             }
         }
 
@@ -28,7 +28,7 @@ namespace dalroTo
         public static void RefreshAll()
         {
             List<KeyValuePair<string, FilterHandler>> handlers;
-            lock (createLock) { handlers = new List<KeyValuePair<string, FilterHandler>>(mrus); }
+            lock (createLock) { handlers = new List<KeyValuePair<string, FilterHandler>>(filters); }
             foreach (KeyValuePair<string, FilterHandler> p in handlers)
             {
                 p.Value.Refresh();
@@ -38,7 +38,7 @@ namespace dalroTo
         public static void RefreshSiteWebPart(string SiteID, string WebPart)
         {
             List<KeyValuePair<string, FilterHandler>> handlers;
-            lock (createLock) { handlers = new List<KeyValuePair<string, FilterHandler>>(mrus); }
+            lock (createLock) { handlers = new List<KeyValuePair<string, FilterHandler>>(filters); }
             foreach (KeyValuePair<string, FilterHandler> p in handlers)
             {
                 if (p.Key.StartsWith(SiteID + WebPart))
@@ -51,14 +51,14 @@ namespace dalroTo
 
         private static string GetHashString(string SiteID, string WebPart, string User, int SSave, bool Sreadonly)
         {
-            string Url;
+            string Site;
             if (!string.IsNullOrEmpty(Static.GlobalFilterSiteID))
             {
-                Url = Static.GlobalFilterSiteID;
+                Site = Static.GlobalFilterSiteID;
             }
             else
             {
-                Url = SiteID;
+                Site = SiteID;
             }
 
             string WPart = WebPart;
@@ -82,11 +82,11 @@ namespace dalroTo
                 UserW = "NONE";
             }
 
-            return Url + WPart + UserW + Sreadonly.ToString();
+            return Site + WPart + UserW + Sreadonly.ToString();
 
         }
 
-        private static Dictionary<string, FilterHandler> mrus = new Dictionary<string, FilterHandler>();
+        private static Dictionary<string, FilterHandler> filters = new Dictionary<string, FilterHandler>();
         private static object createLock = new object();
     }
 }

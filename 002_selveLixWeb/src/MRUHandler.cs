@@ -139,13 +139,13 @@ namespace dalroTo
 				// This is a ResourceLock because SPSecurity.RunWithElevatedPrivileges is not thread-safe
 				lock (rwLock)
 				{
-					SPSecurity.CodeToRunElevated FctClear = delegate ()
+					SPSecurity.CodeToRunElevated FctAddRemove = delegate ()
 					{
 						using (SPSite ElevatedSite = new SPSite(thisSiteGuid))
 						using (SPWeb ElevatedWeb = ElevatedSite.OpenWeb(ElevatedSite.RootWeb.ID))
 						{
 							// Get the original items from MRUListe
-							SPListItemCollection itemColl = GetQueryCollection2(ElevatedWeb);
+							SPListItemCollection itemColl = GetQueryCollection(ElevatedWeb);
 							if (itemColl.Count > 0)
 							{
 								// Allow Web change
@@ -219,7 +219,7 @@ namespace dalroTo
 						}
 					};
 					// Execute in elevated context
-					SPSecurity.RunWithElevatedPrivileges(FctClear);
+					SPSecurity.RunWithElevatedPrivileges(FctAddRemove);
 				}
 				if (success)
 				{
@@ -247,7 +247,7 @@ namespace dalroTo
 
 		private void GetQueryCollectionToHashSet(SPWeb ElevatedWeb, HashSet<string> hashset)
 		{
-			SPListItemCollection itemColl = GetQueryCollection2(ElevatedWeb);
+			SPListItemCollection itemColl = GetQueryCollection(ElevatedWeb);
 			foreach (SPListItem item in itemColl)
 			{
 				if (!string.IsNullOrEmpty((string)item["Node"]))
@@ -260,7 +260,7 @@ namespace dalroTo
 			}
 		}
 
-		private SPListItemCollection GetQueryCollection2(SPWeb ElevatedWeb)
+		private SPListItemCollection GetQueryCollection(SPWeb ElevatedWeb)
 		{
 			// Get the list items of this WebPart and User context
 			SPList mRUList = EnshureMRUList(ElevatedWeb);
@@ -360,7 +360,7 @@ namespace dalroTo
 				SPQuery query = new SPQuery();
 				query.Query = "<Where><Eq><FieldRef Name='WebPart'/><Value Type='Text'>" + SecurityElement.Escape(WebPartContext) + "</Value></Eq></Where>";
 				// A handler without a user (the settings page, the deleted web part) clears every user's items
-				SPListItemCollection itemcoll = string.IsNullOrEmpty(UserContext) ? mRUList.GetItems(query) : GetQueryCollection2(ElevatedWeb);
+				SPListItemCollection itemcoll = string.IsNullOrEmpty(UserContext) ? mRUList.GetItems(query) : GetQueryCollection(ElevatedWeb);
 				// Allow Web change
 				ElevatedWeb.AllowUnsafeUpdates = true;
 				if (itemcoll.Count > 0)

@@ -9,7 +9,7 @@ namespace dalroTo
     internal class SortHandler
     {
         // name of the list that stores item Sortlist
-        private const String MRUListName = @"dalroTo_Sort";
+        private const String SortListName = @"dalroTo_Sort";
 
         // Navigation Settings context
         private Guid thisSiteGuid;
@@ -23,7 +23,7 @@ namespace dalroTo
         private String UserContext;
 
         // in memory Sorts
-        private HashSet<string> MRUCache = new HashSet<string>();
+        private HashSet<string> SortCache = new HashSet<string>();
         // <key, clicked>
         private Dictionary<string, string> sortdata = new Dictionary<string, string>();
 
@@ -64,7 +64,7 @@ namespace dalroTo
             try
             {
                 Monitor.Enter(rwLock, ref lockTaken);
-                retVal = MRUCache.Contains(Node);
+                retVal = SortCache.Contains(Node);
             }
             finally
             {
@@ -90,26 +90,24 @@ namespace dalroTo
         {
             // clear sort list
 
-            Object lckObj = rwLock;
-
-            SPSecurity.CodeToRunElevated dELEV = null;
+            SPSecurity.CodeToRunElevated FctClear = null;
             bool lockTaken = false;
             try
             {
-                Monitor.Enter(lckObj, ref lockTaken);
-                if (dELEV == null)
+                Monitor.Enter(rwLock, ref lockTaken);
+                if (FctClear == null)
                 {
-                    dELEV = new SPSecurity.CodeToRunElevated(() =>
+                    FctClear = new SPSecurity.CodeToRunElevated(() =>
                     {
                         using (SPSite site = new SPSite(thisSiteGuid))
                         {
                             using (SPWeb webElevated = site.OpenWeb(site.RootWeb.ID))
                             {
-                                SPList oList = EnshureMRUList(webElevated);
+                                SPList oList = EnsureSortList(webElevated);
                                 SPQuery oQuery = new SPQuery();
                                 oQuery.Query = @"<Where><Eq><FieldRef Name='WebPart'/><Value Type='Text'>" + SecurityElement.Escape(WebPartContext) + @"</Value></Eq></Where>";
                                 // A handler without a user (the settings page, the deleted web part) clears every user's items
-                                SPListItemCollection listItems = String.IsNullOrEmpty(UserContext) ? oList.GetItems(oQuery) : GetQueryCollection2(webElevated);
+                                SPListItemCollection listItems = String.IsNullOrEmpty(UserContext) ? oList.GetItems(oQuery) : GetQueryCollection(webElevated);
                                 webElevated.AllowUnsafeUpdates = true;
                                 if (listItems.Count > 0)
                                 {
@@ -128,17 +126,17 @@ namespace dalroTo
                         }
                     });
                 }
-                SPSecurity.RunWithElevatedPrivileges(dELEV);
+                SPSecurity.RunWithElevatedPrivileges(FctClear);
                 GetCache();
             }
             finally
             {
-                if (lockTaken) Monitor.Exit(lckObj);
+                if (lockTaken) Monitor.Exit(rwLock);
             }
         }
         private void GetCache()
         {
-            MRUCache.Clear();
+            SortCache.Clear();
             sortdata.Clear();
 
             SPSecurity.RunWithElevatedPrivileges(
@@ -148,7 +146,7 @@ namespace dalroTo
                 {
                     using (SPWeb webElevated = site.OpenWeb(site.RootWeb.ID))
                     {
-                        GetQueryCollectionToHashSet(webElevated, MRUCache);
+                        GetQueryCollectionToHashSet(webElevated, SortCache);
                     }
                 }
             });
@@ -166,13 +164,12 @@ namespace dalroTo
         private void AddRemove(String Node, String data)
         {
             // elevate privileges to execute update
-            Object lckObj = rwLock;
 
             HashSet<string> newItems = new HashSet<string>(Node.Split(new char[] { ';' }));
             int loopCount = 0;
             Boolean success = false;
 
-            SPSecurity.CodeToRunElevated dELEV = null;
+            SPSecurity.CodeToRunElevated FctAddRemove = null;
 
             while (!success && loopCount < 10)
             {
@@ -183,17 +180,17 @@ namespace dalroTo
                 bool lockTaken = false;
                 try
                 {
-                    Monitor.Enter(lckObj, ref lockTaken);
-                    if (dELEV == null)
+                    Monitor.Enter(rwLock, ref lockTaken);
+                    if (FctAddRemove == null)
                     {
-                        dELEV = new SPSecurity.CodeToRunElevated(() =>
+                        FctAddRemove = new SPSecurity.CodeToRunElevated(() =>
                         {
                             using (SPSite site = new SPSite(thisSiteGuid))
                             {
                                 using (SPWeb webElevated = site.OpenWeb(site.RootWeb.ID))
                                 {
                                     // execute add/update query
-                                    SPListItemCollection listItems = GetQueryCollection2(webElevated);
+                                    SPListItemCollection listItems = GetQueryCollection(webElevated);
                                     if (listItems.Count > 0)
                                     {
                                         webElevated.AllowUnsafeUpdates = true;
@@ -202,7 +199,7 @@ namespace dalroTo
                                         SPListItem item = listItems[0];
 
                                         GetCache();
-                                        MRUCache.UnionWith(newItems);
+                                        SortCache.UnionWith(newItems);
                                         SetData(Node, data);
                                         string UpdatedNewItems = GetHashSetToString();
                                         item["Node"] = UpdatedNewItems;
@@ -223,9 +220,9 @@ namespace dalroTo
                                     else
                                     {
                                         GetCache();
-                                        MRUCache.UnionWith(newItems);
+                                        SortCache.UnionWith(newItems);
                                         SetData(Node, data);
-                                        SPList oList = EnshureMRUList(webElevated);
+                                        SPList oList = EnsureSortList(webElevated);
 
                                         webElevated.AllowUnsafeUpdates = true;
 
@@ -245,11 +242,11 @@ namespace dalroTo
                             }
                         });
                     }
-                    SPSecurity.RunWithElevatedPrivileges(dELEV);
+                    SPSecurity.RunWithElevatedPrivileges(FctAddRemove);
                 }
                 finally
                 {
-                    if (lockTaken) Monitor.Exit(lckObj);
+                    if (lockTaken) Monitor.Exit(rwLock);
                 }
             }
         }
@@ -291,7 +288,7 @@ namespace dalroTo
         {
             String retVal = "";
             String clicked = "";
-            foreach (String KeyData in MRUCache)
+            foreach (String KeyData in SortCache)
             {
                 clicked = "[" + GetData(KeyData) + "]";
                 if (String.IsNullOrEmpty(retVal))
@@ -307,7 +304,7 @@ namespace dalroTo
         }
         private void GetQueryCollectionToHashSet(SPWeb ElevatedWeb, HashSet<string> hashset)
         {
-            SPListItemCollection listItems = GetQueryCollection2(ElevatedWeb);
+            SPListItemCollection listItems = GetQueryCollection(ElevatedWeb);
             if (listItems.Count > 0)
             {
                 foreach (SPListItem item in listItems)
@@ -331,21 +328,21 @@ namespace dalroTo
                 }
             }
         }
-        private SPListItemCollection GetQueryCollection2(SPWeb ElevatedWeb)
+        private SPListItemCollection GetQueryCollection(SPWeb ElevatedWeb)
         {
             // get query items collection
-            SPList oList = EnshureMRUList(ElevatedWeb);
+            SPList oList = EnsureSortList(ElevatedWeb);
             SPQuery oQuery = new SPQuery();
             oQuery.Query = @"<Where><And><Eq><FieldRef Name='WebPart'/><Value Type='Text'>" + SecurityElement.Escape(WebPartContext) + @"</Value></Eq><Eq><FieldRef Name='User'/><Value Type='Text'>" + SecurityElement.Escape(UserContext) + @"</Value></Eq></And></Where>";
             // get query collection items
             return oList.GetItems(oQuery);
         }
-        private SPList EnshureMRUList(SPWeb ElevatedWeb)
+        private SPList EnsureSortList(SPWeb ElevatedWeb)
         {
-            // Enshure the MRU list exists and returns it for convenience
+            // Ensure the sort list exists and returns it for convenience
             try
             {
-                SPList oList = ElevatedWeb.Lists[MRUListName];
+                SPList oList = ElevatedWeb.Lists[SortListName];
                 if (checkAddEventReceiver)
                 {
                     this.checkAddEventReceiver = false;
@@ -391,7 +388,7 @@ namespace dalroTo
             {
                 // instantiate list
                 ElevatedWeb.AllowUnsafeUpdates = true;
-                Guid listID = ElevatedWeb.Lists.Add(MRUListName, "", SPListTemplateType.GenericList);
+                Guid listID = ElevatedWeb.Lists.Add(SortListName, "", SPListTemplateType.GenericList);
                 SPList oList = ElevatedWeb.Lists[listID];
                 oList.Hidden = true;
                 oList.Fields.Add("WebPart", SPFieldType.Text, true);

@@ -6,7 +6,7 @@ namespace dalroTo
 {
     public class SortHandlerFactory
     {
-        private static Dictionary<string, SortHandler> mrus = new Dictionary<string, SortHandler>();
+        private static Dictionary<string, SortHandler> sorts = new Dictionary<string, SortHandler>();
         private static readonly object createLock = new object();
 
         public static object GetSortHandler(string SiteID, string WebPart, string User, int SSave, bool Sreadonly)
@@ -14,18 +14,18 @@ namespace dalroTo
             string hashstring = GetHashString(SiteID, WebPart, User, SSave, Sreadonly);
             lock (createLock)
             {
-                if (!mrus.ContainsKey(hashstring))
+                if (!sorts.ContainsKey(hashstring))
                 {
-                    mrus.Add(hashstring, new SortHandler(SiteID, WebPart, User, SSave, Sreadonly));
+                    sorts.Add(hashstring, new SortHandler(SiteID, WebPart, User, SSave, Sreadonly));
                 }
                 else
                 {
                     if (Static.MultipleWFE)
                     {
-                        mrus[hashstring].Refresh();
+                        sorts[hashstring].Refresh();
                     }
                 }
-                return mrus[hashstring];
+                return sorts[hashstring];
             }
         }
 
@@ -33,21 +33,21 @@ namespace dalroTo
         public static void RefreshAll()
         {
             List<KeyValuePair<string, SortHandler>> handlers;
-            lock (createLock) { handlers = new List<KeyValuePair<string, SortHandler>>(mrus); }
-            foreach (KeyValuePair<string, SortHandler> mruh in handlers)
+            lock (createLock) { handlers = new List<KeyValuePair<string, SortHandler>>(sorts); }
+            foreach (KeyValuePair<string, SortHandler> sorth in handlers)
             {
-                mruh.Value.Refresh();
+                sorth.Value.Refresh();
             }
         }
 
         public static void RefreshSiteWebPart(string SiteID, string WebPart)
         {            
             List<KeyValuePair<string, SortHandler>> handlers;
-            lock (createLock) { handlers = new List<KeyValuePair<string, SortHandler>>(mrus); }
-            foreach (KeyValuePair<string, SortHandler> mruh in handlers)
+            lock (createLock) { handlers = new List<KeyValuePair<string, SortHandler>>(sorts); }
+            foreach (KeyValuePair<string, SortHandler> sorth in handlers)
             {                
-                if (mruh.Key.StartsWith(SiteID + WebPart))
-                    mruh.Value.Refresh();
+                if (sorth.Key.StartsWith(SiteID + WebPart))
+                    sorth.Value.Refresh();
             }
         }
 
