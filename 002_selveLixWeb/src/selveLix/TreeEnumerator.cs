@@ -114,7 +114,7 @@ namespace selveLix
                             if (leftnavenumeratorevent == 0)
                             {
                                 leftnavenumerator.SiteNodeEvent -= new EventHandler<SiteNodeEventArgs>(navenumerator_SiteNodeEvent);
-                                leftnavenumerator.SiteNodeEvent += new EventHandler<SiteNodeEventArgs>(navenumerator_SiteNodeEvent2);
+                                leftnavenumerator.SiteNodeEvent += new EventHandler<SiteNodeEventArgs>(navenumerator_ForwardSiteNodeEvent);
                                 leftnavenumeratorevent = 4;
                                }
                               
@@ -128,7 +128,7 @@ namespace selveLix
                             if (topnavenumeratorevent == 0)
                             {
                                 topnavenumerator.SiteNodeEvent -= new EventHandler<SiteNodeEventArgs>(navenumerator_SiteNodeEvent);
-                                topnavenumerator.SiteNodeEvent += new EventHandler<SiteNodeEventArgs>(navenumerator_SiteNodeEvent2);
+                                topnavenumerator.SiteNodeEvent += new EventHandler<SiteNodeEventArgs>(navenumerator_ForwardSiteNodeEvent);
                                 topnavenumeratorevent = 4;
                                }
                                                                         
@@ -142,11 +142,11 @@ namespace selveLix
                         if (hd.Path.IndexOf("WebNode") == -1)
                         {
 
-                            string tex = hd.Path.Substring(hd.Path.IndexOf(":") + 1);
-                            string fnexpand = (new Guid(tex.Substring(tex.LastIndexOf(":") + 1))).ToString("N");
+                            string nodePath = hd.Path.Substring(hd.Path.IndexOf(":") + 1);
+                            string fnexpand = (new Guid(nodePath.Substring(nodePath.LastIndexOf(":") + 1))).ToString("N");
                             fnexpand = "F" + fnexpand;
 
-                            string snexpand = tex.Substring(tex.IndexOf(":") + 1);
+                            string snexpand = nodePath.Substring(nodePath.IndexOf(":") + 1);
                             string spiexpand = new Guid(snexpand.Substring(1, snexpand.IndexOf(":") - 1)).ToString("N");
                             string siexpand = "S" + selectedSite.ID.ToString("N") + spiexpand;
 
@@ -162,9 +162,9 @@ namespace selveLix
                         }
                         else
                         {
-                            string wikentex = hd.Path.Substring(hd.Path.IndexOf(":") + 1);
+                            string webPath = hd.Path.Substring(hd.Path.IndexOf(":") + 1);
 
-                            currentWebId = new Guid(wikentex.Substring(wikentex.LastIndexOf(":") + 1));
+                            currentWebId = new Guid(webPath.Substring(webPath.LastIndexOf(":") + 1));
 
                             TestHideOnThisLevel();
                             
@@ -325,7 +325,7 @@ namespace selveLix
             }
          }
 
-        private void navenumerator_SiteNodeEvent2(object sender, SiteNodeEventArgs e)
+        private void navenumerator_ForwardSiteNodeEvent(object sender, SiteNodeEventArgs e)
         {
             if (SiteNodeEvent != null)
             {
@@ -362,12 +362,12 @@ namespace selveLix
         private void CreateNode(IHierarchyData d1, ISPHierarchyData d2)
         {
 
-            string tex = d1.Path.Substring(d1.Path.IndexOf(":") + 1);
+            string nodePath = d1.Path.Substring(d1.Path.IndexOf(":") + 1);
 
-            string id = tex;
+            string id = nodePath;
 
 
-            string siteidt = (new Guid(tex.Substring(tex.LastIndexOf(":") + 1))).ToString("N");
+            string nodeGuid = (new Guid(nodePath.Substring(nodePath.LastIndexOf(":") + 1))).ToString("N");
 
             string pretitle = "";
             string title = "";
@@ -385,7 +385,7 @@ namespace selveLix
 
                 if (HideOnThisLevel)
                 {
-                    if (!Context.thiswebs.Contains("S" + selectedSite.ID.ToString("N") + siteidt))
+                    if (!Context.thiswebs.Contains("S" + selectedSite.ID.ToString("N") + nodeGuid))
                     {
                         return;
                     }
@@ -397,13 +397,12 @@ namespace selveLix
               
                 if (Context.configh.ShowDescription)
                 {
-                    SPWeb thativeweb = Context.GetCachedWeb(SiteId.ToString("N") + siteidt);
-                    desc = thativeweb.Description;
+                    SPWeb nodeWeb = Context.GetCachedWeb(SiteId.ToString("N") + nodeGuid);
+                    desc = nodeWeb.Description;
                 }
              
 
 
-                DateTime now = DateTime.Now;
                 bool isusercontextsite = false;
                                                    
                 bool issharepointsite = false;
@@ -413,7 +412,7 @@ namespace selveLix
                     return;
                 }
 
-                id = "W" + siteidt;
+                id = "W" + nodeGuid;
                 
 
             }
@@ -424,7 +423,7 @@ namespace selveLix
                     return;
                 }
                
-                id = "F" + siteidt;
+                id = "F" + nodeGuid;
                 
 
                 if (d2.ImageUrl.IndexOf("/itdl.png", StringComparison.OrdinalIgnoreCase) > -1 || d2.ImageUrl.IndexOf("/itil.png", StringComparison.OrdinalIgnoreCase) > -1)
@@ -452,7 +451,7 @@ namespace selveLix
             icon = d2.ImageUrl;
             
             Guid webid = Guid.Empty;
-            Guid foosiiteid = Guid.Empty;
+            Guid siteid = Guid.Empty;
 
             
             bool haschildren = d1.HasChildren;
@@ -469,14 +468,13 @@ namespace selveLix
                      {
                          if (Context.configh.ShowItemChildren || Context.configh.ShowFileChildren || Context.configh.ShowFolderChildren)
                          {
-                             string texstest = d1.Path.Substring(d1.Path.IndexOf(":") + 1);
-                             string texstest2 = texstest.Substring(texstest.IndexOf(":") + 1);
-                             string webiidtest = (new Guid(texstest2.Substring(1, texstest2.IndexOf(":") - 1))).ToString("N");
+                             string listPath = nodePath.Substring(nodePath.IndexOf(":") + 1);
+                             string listWebId = (new Guid(listPath.Substring(1, listPath.IndexOf(":") - 1))).ToString("N");
 
-                             string siteidtest = "S" + selectedSite.ID.ToString("N") + webiidtest;
+                             string listWebNodeId = "S" + selectedSite.ID.ToString("N") + listWebId;
                              folderfileenumerator = new jalneraFolderFileEnumerator() { SiteCache = Context, test = true };
                              folderfileenumerator.Config = new NodesConfig() { CommonSettings = Context };
-                             NodesRequest sitenreq = new NodesRequest() { Ids = new List<string>() { id, siteidtest }, StartIndex = 1, MaxItems = -1, TreeDepth = currentRequest.TreeDepth + 1, CommonTools = Context };
+                             NodesRequest sitenreq = new NodesRequest() { Ids = new List<string>() { id, listWebNodeId }, StartIndex = 1, MaxItems = -1, TreeDepth = currentRequest.TreeDepth + 1, CommonTools = Context };
                              folderfileenumerator.SiteNodeEvent += new EventHandler<SiteNodeEventArgs>(sites_SiteNodeEvent);
                              folderfileenumerator.GetNodes(sitenreq);
 
@@ -500,9 +498,9 @@ namespace selveLix
                         foreach (IHierarchyData maybe in d1.GetChildren())
                         {
 
-                            string texmight = maybe.Path.Substring(d1.Path.IndexOf(":") + 1);
+                            string childPath = maybe.Path.Substring(d1.Path.IndexOf(":") + 1);
 
-                            if (texmight.StartsWith("WebNode"))
+                            if (childPath.StartsWith("WebNode"))
                             {
                                 haschildren = true;
                                 break;
@@ -514,7 +512,7 @@ namespace selveLix
             Config.CreateNode(new NodeInit()
             {
                 id = id,
-                SiteId = foosiiteid,
+                SiteId = siteid,
                 WebId = webid,
                 title = pretitle + title,
                 description = desc,
