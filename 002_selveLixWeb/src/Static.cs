@@ -53,7 +53,7 @@ namespace dalroTo
                     }
                 }
 
-                return _serveravailable == 1 ? true : false;
+                return _serveravailable == 1;
             }
         }
 
@@ -98,7 +98,7 @@ namespace dalroTo
                     }
                 }
 
-                return _wfecount > 1 ? true : false;
+                return _wfecount > 1;
             }
         }
 
@@ -162,9 +162,9 @@ namespace dalroTo
                     {
                         try
                         {
-                            customassapplication = Assembly.Load(CustomSiteEnumeratorApplication);
+                            customassemblyapplication = Assembly.Load(CustomSiteEnumeratorApplication);
 
-                            Type[] typelist = customassapplication.GetTypes();
+                            Type[] typelist = customassemblyapplication.GetTypes();
                             string resolver = typeof(selveLix.ISiteEnumerator).FullName;
                             if (typelist != null)
                             {
@@ -172,7 +172,7 @@ namespace dalroTo
                                 {
                                     if (t.GetInterface(resolver) != null)
                                     {
-                                        custotypeapplication = t;
+                                        customtypeapplication = t;
                                         _hascustomsiteenumeratorapplication = 1;
                                     }
                                 }
@@ -185,7 +185,7 @@ namespace dalroTo
                     }
                 }
 
-                return _hascustomsiteenumeratorapplication == 1 ? true : false;
+                return _hascustomsiteenumeratorapplication == 1;
             }
         }
 
@@ -193,13 +193,13 @@ namespace dalroTo
         {
             if (_hascustomsiteenumeratorapplication == 1)
             {
-                return customassapplication.CreateInstance(custotypeapplication.FullName);
+                return customassemblyapplication.CreateInstance(customtypeapplication.FullName);
             }
             return null;
         }
 
-        private static Assembly customassapplication;
-        private static Type custotypeapplication;
+        private static Assembly customassemblyapplication;
+        private static Type customtypeapplication;
 
         private static int _hascustomsiteenumeratorfarm = -1;
         public static bool HasCustomSiteEnumeratorFarm // cache the result        
@@ -212,9 +212,9 @@ namespace dalroTo
                     {
                         try
                         {
-                            customassfarm = Assembly.Load(CustomSiteEnumeratorFarm);
+                            customassemblyfarm = Assembly.Load(CustomSiteEnumeratorFarm);
 
-                            Type[] typelist = customassfarm.GetTypes();
+                            Type[] typelist = customassemblyfarm.GetTypes();
                             string resolver = typeof(selveLix.ISiteEnumerator).FullName;
                             if (typelist != null)
                             {
@@ -222,7 +222,7 @@ namespace dalroTo
                                 {
                                     if (t.GetInterface(resolver) != null)
                                     {
-                                        custotypefarm = t;
+                                        customtypefarm = t;
                                         _hascustomsiteenumeratorfarm = 1;
                                     }
                                 }
@@ -235,7 +235,7 @@ namespace dalroTo
                     }
                 }
 
-                return _hascustomsiteenumeratorfarm == 1 ? true : false;
+                return _hascustomsiteenumeratorfarm == 1;
             }
         }
 
@@ -243,13 +243,13 @@ namespace dalroTo
         {
             if (_hascustomsiteenumeratorfarm == 1)
             {
-                return customassfarm.CreateInstance(custotypefarm.FullName);
+                return customassemblyfarm.CreateInstance(customtypefarm.FullName);
             }
             return null;
         }
 
-        private static Assembly customassfarm;
-        private static Type custotypefarm;
+        private static Assembly customassemblyfarm;
+        private static Type customtypefarm;
 
 
         private static string _globalconfigsiteid = "init";

@@ -303,34 +303,34 @@ namespace dalroTo
                     jnode.state = 2;
                     jnode.children = new List<Jnode>();
                     this.ToJnodeList = jnode.children;
-                    TreeNeeded1();
+                    TreeNeeded();
                 }
             }
             else if (nodes == "0" || nodes.StartsWith("toproot"))
             {
                 if (nodes.StartsWith("toproot")) co.mruh.AddToMRUList("toproot");
                 this.ToJnodeList = jnodes;
-                TreeNeeded1();
+                TreeNeeded();
             }
             else
             {
                 this.ToJnodeList = jnodes;
-                TreeNeeded1();
+                TreeNeeded();
             }
             co.Cleanup();
             return jnodes;
         }
-        private void TreeNeeded1()
+        private void TreeNeeded()
         {
             if (co.configh.ElevatedView)
             {
                 SPSecurity.RunWithElevatedPrivileges(delegate () {
-                    TreeNeeded2();
+                    LoadTree();
                 });
             }
-            else TreeNeeded2();
+            else LoadTree();
         }
-        private void TreeNeeded2()
+        private void LoadTree()
         {
             string oldids = this.nodes;
             GetSiteIds(oldids);
@@ -344,8 +344,8 @@ namespace dalroTo
                 SPWeb selectedRootWeb = null;
                 SPSite selectedRootSite = null;
                 bool webFound = true;
-                bool disposeSite1 = false;
-                bool disposeWeb1 = false;
+                bool disposeRootSite = false;
+                bool disposeRootWeb = false;
                 try
                 {
                     selectedRootSite = SPControl.GetContextSite(co.thisContext);
@@ -353,7 +353,7 @@ namespace dalroTo
                     if (co.configh.RootCollection!="0")
                     {
                         selectedRootSite = new SPSite(GetRootURL() + co.configh.RootCollection);
-                        disposeSite1 = true;
+                        disposeRootSite = true;
                     }
 
                     co.selectedRootWeb = selectedRootSite.RootWeb;
@@ -371,7 +371,7 @@ namespace dalroTo
                         try
                         {
                             selectedRootWeb = selectedRootSite.OpenWeb(co.configh.RootWeb);
-                            disposeWeb1 = true;
+                            disposeRootWeb = true;
                         }
                         catch
                         {
@@ -433,8 +433,8 @@ namespace dalroTo
                 catch
                 {
                 }
-                if (disposeSite1) selectedRootSite.Dispose();
-                if (disposeWeb1) selectedRootWeb.Dispose();
+                if (disposeRootSite) selectedRootSite.Dispose();
+                if (disposeRootWeb) selectedRootWeb.Dispose();
             }
             NodesRequest nodesr = new NodesRequest()
             {
@@ -734,16 +734,15 @@ namespace dalroTo
         private string GetCurrentUser()
         {
 
-            string guest = null;
-            guest = System.Web.HttpContext.Current.User.Identity.Name;
-            switch (guest)
+            string user = System.Web.HttpContext.Current.User.Identity.Name;
+            switch (user)
             {
                 case null:
                 case "":
-                    guest = "anonymous";
+                    user = "anonymous";
                     break;
             }
-            return guest;
+            return user;
         }
         #endregion
     }

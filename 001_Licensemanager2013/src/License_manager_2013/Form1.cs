@@ -44,11 +44,11 @@ namespace License_Manager
             if (LicenseConfig.Available)
             {
                 Keylist = new LicenseList();
-                UpdateKeves();
+                UpdateKeys();
             }
         }
 
-        private void UpdateKeves()
+        private void UpdateKeys()
         {
             // Reset things
             pgLicenses.SelectedObject = null;
@@ -89,7 +89,7 @@ namespace License_Manager
                 // Add license to the farm configuration
                 LicenseConfig.AddKey(license.productkey, license);
                 Keylist.UpdateLicenseObjects();
-                UpdateKeves();
+                UpdateKeys();
                 SetMessage = "License validated";
                 return;
             }
@@ -113,7 +113,7 @@ namespace License_Manager
                 LicenseObject key2 = Serialization.GetLicenseObject(value); // Particular key
                 LicenseConfig.AddKey(key2.productkey, key2);
                 Keylist.UpdateLicenseObjects();
-                UpdateKeves();
+                UpdateKeys();
                 SetMessage = "License validated";
                 return;
             }
@@ -166,7 +166,7 @@ namespace License_Manager
             {
                 Keylist.RemoveLicenseObject(lvLicenses.SelectedIndices[0]);
                 Keylist.UpdateLicenseObjects();
-                UpdateKeves();
+                UpdateKeys();
             }
         }
 
@@ -203,7 +203,7 @@ namespace License_Manager
                 LicenseObject key2 = Serialization.GetLicenseObject(value); // Particular key
                 LicenseConfig.AddKey(key2.productkey, key2);
                 Keylist.UpdateLicenseObjects();
-                UpdateKeves();
+                UpdateKeys();
                 lvLicenses.Items[indexof].Selected = true;
             }
         }

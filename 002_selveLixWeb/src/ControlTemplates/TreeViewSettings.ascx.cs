@@ -258,8 +258,8 @@ namespace dalroTo.ControlTemplates
 
         public void lbMode_SelectedIndexChanged(object sender, EventArgs e)
         {
-            _place_single.Visible = (lbMode.SelectedValue == "0" ? true : false);
-            _place_multiple.Visible = (_place_single.Visible == false ? true : false);
+            _place_single.Visible = lbMode.SelectedValue == "0";
+            _place_multiple.Visible = !_place_single.Visible;
         }
 
         public void lbRootCollection_SelectedIndexChanged(object sender, EventArgs e)
@@ -533,8 +533,8 @@ namespace dalroTo.ControlTemplates
 
                 Page1.Controls.Add(_place_single);
 
-                _place_single.Visible = (lbMode.SelectedValue == "0" ? true : false);
-                _place_multiple.Visible = (_place_single.Visible == false ? true : false);
+                _place_single.Visible = lbMode.SelectedValue == "0";
+                _place_multiple.Visible = !_place_single.Visible;
 
                 Page1.Controls.Add(TBElements.SettingsStartEntry(res.RS("ViewName")));
 
@@ -1560,8 +1560,8 @@ namespace dalroTo.ControlTemplates
 
                 txViewName.Value = configh.ViewName;
 
-                _place_single.Visible = (lbMode.SelectedValue == "0" ? true : false);
-                _place_multiple.Visible = (_place_single.Visible == false ? true : false);
+                _place_single.Visible = lbMode.SelectedValue == "0";
+                _place_multiple.Visible = !_place_single.Visible;
 
                 lbRenderMode.SelectedValue = Convert.ToString(configh.RenderMode);
                 lbIntegration.SelectedValue = Convert.ToString(configh.Integration);

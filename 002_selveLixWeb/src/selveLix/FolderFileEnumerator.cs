@@ -142,7 +142,7 @@ namespace selveLix
             if (SiteCache.configh.ShowFolderChildren && subfolders > 0)
                 return true;
 
-            var isLibrary = folder.ContainingDocumentLibrary != Guid.Empty ? true : false;
+            var isLibrary = folder.ContainingDocumentLibrary != Guid.Empty;
 
             if (isLibrary && SiteCache.configh.ShowFileChildren && folderCount - subfolders > 0)
                 return true;

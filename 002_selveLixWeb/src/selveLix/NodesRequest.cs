@@ -17,19 +17,19 @@ namespace selveLix
             get {
                 if (!issortindexlistset)
                 {
-                    string tempsuchstring = "";
+                    string sortKey = "";
                     if (Ids.Count != 0) 
                     {                        
                         if (isRootRequest)
                         {
-                            tempsuchstring = "ROOT";
+                            sortKey = "ROOT";
                         }
                         else
                         {
-                            tempsuchstring = Ids[0];
+                            sortKey = Ids[0];
                         }
                         _SortIndexList = new List<string>();
-                        CommonTools.sorth.GetSortList(tempsuchstring, _SortIndexList);
+                        CommonTools.sorth.GetSortList(sortKey, _SortIndexList);
                         if (_SortIndexList.Count == 0){
                             _SortIndexList = null;
                         }                        

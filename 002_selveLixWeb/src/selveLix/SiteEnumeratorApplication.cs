@@ -33,10 +33,10 @@ namespace selveLix
                     {
                         Microsoft.SharePoint.Administration.SPWebApplication lWebApp;
                         lWebApp = Microsoft.SharePoint.SPContext.Current.Site.WebApplication;
-                        Microsoft.SharePoint.Administration.SPSiteCollection listSPWebApp = lWebApp.Sites;
+                        Microsoft.SharePoint.Administration.SPSiteCollection webAppSites = lWebApp.Sites;
 
-                        List<selveLix.NodeResponse> mListe = new List<selveLix.NodeResponse>();
-                        foreach (Microsoft.SharePoint.SPSite site in listSPWebApp)
+                        List<selveLix.NodeResponse> ResponseList = new List<selveLix.NodeResponse>();
+                        foreach (Microsoft.SharePoint.SPSite site in webAppSites)
                         {
                             using (Microsoft.SharePoint.SPSite RelSite = new SPSite(site.ID, Microsoft.SharePoint.SPContext.Current.Site.Zone))
                             using (SPWeb ItemWeb = RelSite.RootWeb)
@@ -54,7 +54,7 @@ namespace selveLix
                                         CollectionUrl = ItemWeb.Url,
                                         AppUrl = SPUtility.MapWebURLToVirtualServerURL(ItemWeb, ItemWeb.Url),
                                         HasChildren = TestSiteHasSubsites(ItemWeb),
-                                        tolist = mListe,
+                                        tolist = ResponseList,
                                         Request = Request,
                                         ProviderInternalObject = null,
                                         sortindex = -1
@@ -62,13 +62,13 @@ namespace selveLix
                             }
                             site.Dispose();
                         }
-                        mListe.Sort();
+                        ResponseList.Sort();
                         int Pos = 0;
                         int lower = Request.StartIndex;
                         int upper = lower + (Request.MaxItems - 1);
                         if (upper < lower)
-                            upper = mListe.Count - 1;
-                        mListe.ForEach(item =>
+                            upper = ResponseList.Count - 1;
+                        ResponseList.ForEach(item =>
                         {
                             if (Pos >= lower && Pos <= upper)
                             {

@@ -123,21 +123,21 @@ namespace selveLix {
 
                     Init();
 
-                    SPNavigationNodeCollection myteams = null;
+                    SPNavigationNodeCollection navNodes = null;
 
                     // Top Children
                     if (type == "L")
-                        myteams = selectedWeb.Navigation.QuickLaunch;
+                        navNodes = selectedWeb.Navigation.QuickLaunch;
                     if (type == "T")
-                        myteams = selectedWeb.Navigation.TopNavigationBar;
+                        navNodes = selectedWeb.Navigation.TopNavigationBar;
 
 
 
 
                     if (currentRequest.Ids[0].StartsWith(type)) //top level get all nodes
-                        AddSiteNavToTree(GrabNode(myteams));
+                        AddSiteNavToTree(GrabNode(navNodes));
                     else //add the selected item and siblings
-                        AddSiteNavToTree(myteams);
+                        AddSiteNavToTree(navNodes);
 
                     break;
                 }
@@ -164,9 +164,9 @@ namespace selveLix {
                         return myNode.Children;
                     }
 
-                    SPNavigationNodeCollection teams = GrabNode(myNode.Children);
+                    SPNavigationNodeCollection children = GrabNode(myNode.Children);
 
-                    return teams;
+                    return children;
                 }
             }
             return null;
@@ -188,24 +188,24 @@ namespace selveLix {
                 startsortindex = 0;
             }
 
-            foreach (SPNavigationNode myteam in col)
+            foreach (SPNavigationNode navNode in col)
             {
-                if (myteam.IsVisible)
+                if (navNode.IsVisible)
                 {
                     Config.CreateNode(new NodeInit
                     {
-                        id = type + selectedWeb.ID.ToString("N") + myteam.Id.ToString(),
+                        id = type + selectedWeb.ID.ToString("N") + navNode.Id.ToString(),
                         SiteId = Guid.Empty,
                         WebId = Guid.Empty,
-                        title = myteam.Title,
-                        url = (myteam.Url.Contains("://") ? "" : selectedSiteUrl.TrimEnd('/')) + myteam.Url, // external links stay as they are
+                        title = navNode.Title,
+                        url = (navNode.Url.Contains("://") ? "" : selectedSiteUrl.TrimEnd('/')) + navNode.Url, // external links stay as they are
                         icon = "/_layouts/15/jalneraNav/link.png",
                         CollectionUrl = "",
                         AppUrl = "",
-                        HasChildren = (myteam.Children.Count > 0 ? true : false),
+                        HasChildren = navNode.Children.Count > 0,
                         tolist = sitelist,
                         Request = currentRequest,
-                        ProviderInternalObject = myteam.Children,
+                        ProviderInternalObject = navNode.Children,
                         sortindex = (CommonTools.configh.SortAllAlpha ? -1 : sortindex)
                     });
                 }
