@@ -6,7 +6,6 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;
 using System.Web;
 using selveLix;
-using _win = Microsoft.SharePoint.Administration;
 
 namespace dalroTo
 {

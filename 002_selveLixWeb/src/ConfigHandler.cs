@@ -934,7 +934,7 @@ namespace dalroTo
         {
             try
             {
-                SPList list = EnshureConfigList(ElevatedWeb);
+                SPList list = EnsureConfigList(ElevatedWeb);
 
                 SPQuery query = new SPQuery();
                 query.Query = "<Where><Eq><FieldRef Name='WebPart'/><Value Type='Text'>" + System.Security.SecurityElement.Escape(thiswpID) + "</Value></Eq></Where>";
@@ -1012,7 +1012,7 @@ namespace dalroTo
                 using (SPSite site = new SPSite(thisSiteGuid))
                 using (SPWeb web = site.OpenWeb(site.RootWeb.ID))
                 {
-                    SPList list = EnshureConfigList(web);
+                    SPList list = EnsureConfigList(web);
 
                     SPQuery query = new SPQuery();
                     query.Query = "<Where><Eq><FieldRef Name='WebPart'/><Value Type='Text'>" + System.Security.SecurityElement.Escape(thiswpID) + "</Value></Eq></Where>";
@@ -1037,7 +1037,7 @@ namespace dalroTo
                 using (SPSite site = new SPSite(thisSiteGuid))
                 using (SPWeb web = site.OpenWeb(site.RootWeb.ID))
                 {
-                    SPList list = EnshureConfigList(web);
+                    SPList list = EnsureConfigList(web);
 
                     SPQuery query = new SPQuery();
                     query.Query = "<Where><Eq><FieldRef Name='WebPart'/><Value Type='Text'>" + System.Security.SecurityElement.Escape(thiswpID) + "</Value></Eq></Where>";
@@ -1207,7 +1207,7 @@ namespace dalroTo
 
         }
 
-        private SPList EnshureConfigList(SPWeb ElevatedWeb)
+        private SPList EnsureConfigList(SPWeb ElevatedWeb)
         {
             SPList CList;
             try

@@ -203,7 +203,7 @@ namespace dalroTo
 									// Add new items to Cache
 									MRUCache.UnionWith(newItems);
 								}
-								SPList mRUList = EnshureMRUList(ElevatedWeb);
+								SPList mRUList = EnsureMRUList(ElevatedWeb);
 								// Allow Web change
 								ElevatedWeb.AllowUnsafeUpdates = true;
 								SPListItem newItem = mRUList.Items.Add();
@@ -263,14 +263,14 @@ namespace dalroTo
 		private SPListItemCollection GetQueryCollection(SPWeb ElevatedWeb)
 		{
 			// Get the list items of this WebPart and User context
-			SPList mRUList = EnshureMRUList(ElevatedWeb);
+			SPList mRUList = EnsureMRUList(ElevatedWeb);
 			SPQuery query = new SPQuery();
 			query.Query = "<Where><And><Eq><FieldRef Name='WebPart'/><Value Type='Text'>" + SecurityElement.Escape(WebPartContext) + "</Value></Eq><Eq><FieldRef Name='User'/><Value Type='Text'>" + SecurityElement.Escape(UserContext) + "</Value></Eq></And></Where>";
 			return mRUList.GetItems(query);
 		}
 
 		// In the case that someone has deleted the Internal List we will create it. 
-		private SPList EnshureMRUList(SPWeb ElevatedWeb)
+		private SPList EnsureMRUList(SPWeb ElevatedWeb)
 		{
 			try
 			{
@@ -356,7 +356,7 @@ namespace dalroTo
 			using (SPSite ElevatedSite = new SPSite(thisSiteGuid))
 			using (SPWeb ElevatedWeb = ElevatedSite.OpenWeb(ElevatedSite.RootWeb.ID))
 			{
-				SPList mRUList = EnshureMRUList(ElevatedWeb);
+				SPList mRUList = EnsureMRUList(ElevatedWeb);
 				SPQuery query = new SPQuery();
 				query.Query = "<Where><Eq><FieldRef Name='WebPart'/><Value Type='Text'>" + SecurityElement.Escape(WebPartContext) + "</Value></Eq></Where>";
 				// A handler without a user (the settings page, the deleted web part) clears every user's items

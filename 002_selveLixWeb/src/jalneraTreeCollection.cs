@@ -104,17 +104,17 @@ namespace dalroTo
                     else if (parentnode.IndexOf(".")>-1) parentnode = parentnode.Substring(0, parentnode.IndexOf("."));
                     string newsortvalue = "";
                     int index = 0;
-                    string id1 = "";
-                    foreach (Jnode node1 in nodeslist)
+                    string childid = "";
+                    foreach (Jnode child in nodeslist)
                     {
-                        id1 = node1.id.Replace("_", ":");
+                        childid = child.id.Replace("_", ":");
                         if (index == sortnodeindex)
                         {
                             newsortvalue = AddToSortString(newsortvalue, sortnode);
                         }
-                        if (id1 != sortnode)
+                        if (childid != sortnode)
                         {
-                            newsortvalue = AddToSortString(newsortvalue, id1);
+                            newsortvalue = AddToSortString(newsortvalue, childid);
                             index++;
                         }
                     }
@@ -332,12 +332,11 @@ namespace dalroTo
         }
         private void LoadTree()
         {
-            string oldids = this.nodes;
-            GetSiteIds(oldids);
-            int e = siteids.Count;
+            GetSiteIds(this.nodes);
+            int requestedids = siteids.Count;
             initdepth = siteids.Count + initdepth;
-            string rootweb = "";
-            string rootlist = "";
+            string rootsiteid = "";
+            string rootwebid = "";
             string rootfolder = "";
             if (co.configh.Mode == "0")
             {
@@ -390,8 +389,8 @@ namespace dalroTo
 
                     if (hasAccess && webFound)
                     {
-                        rootweb = selectedRootSite.ID.ToString("N");
-                        rootlist = selectedRootWeb.ID.ToString("N");
+                        rootsiteid = selectedRootSite.ID.ToString("N");
+                        rootwebid = selectedRootWeb.ID.ToString("N");
 
                         try
                         {
@@ -427,7 +426,7 @@ namespace dalroTo
                             }
                         }
 
-                        if (siteids.Count > 0 && !siteids[siteids.Count - 1].StartsWith("S")) siteids.Add("S" + rootweb + rootlist);
+                        if (siteids.Count > 0 && !siteids[siteids.Count - 1].StartsWith("S")) siteids.Add("S" + rootsiteid + rootwebid);
                     }
                 }
                 catch
@@ -452,28 +451,28 @@ namespace dalroTo
                     {
                         #region root
                         nodesr.isRootRequest = true;
-                        if (!string.IsNullOrEmpty(rootlist))
+                        if (!string.IsNullOrEmpty(rootwebid))
                         {
                             if (co.configh.ShowTopWeb)
                             {
                                 sitesenumerator = new jalneraSingleSite()
                                 {
                                     SiteCache = co,
-                                    SiteId = new Guid(rootweb),
-                                    WebId = new Guid(rootlist)
+                                    SiteId = new Guid(rootsiteid),
+                                    WebId = new Guid(rootwebid)
                                 };
                                 if (!string.IsNullOrEmpty(rootfolder)) siteids.Add(rootfolder);
-                                siteids.Add("S" + rootweb + rootlist);
+                                siteids.Add("S" + rootsiteid + rootwebid);
                             }
                             else if (string.IsNullOrEmpty(rootfolder))
                             {
                                 sitesenumerator = new jalneraTreeEnumerator()
                                 {
                                     Context = co,
-                                    SiteId = new Guid(rootweb),
-                                    WebId = new Guid(rootlist)
+                                    SiteId = new Guid(rootsiteid),
+                                    WebId = new Guid(rootwebid)
                                 };
-                                siteids.Add("S" + rootweb + rootlist);
+                                siteids.Add("S" + rootsiteid + rootwebid);
                             }
                             else
                             {
@@ -483,7 +482,7 @@ namespace dalroTo
                                     showroot = co.configh.ShowTopList
                                 };
                                 siteids.Add(rootfolder);
-                                siteids.Add("S" + rootweb + rootlist);
+                                siteids.Add("S" + rootsiteid + rootwebid);
                             }
                         }
                         #endregion
@@ -586,7 +585,7 @@ namespace dalroTo
                 StartEnumeratorRequest(sitesEnumerator, nodesr);
                 sitesEnumerator.Cleanup();
             }
-            if (e > 0)
+            if (requestedids > 0)
             {
                 if (ToJnodeList.Count > 0) co.mruh.AddToMRUList(nodesr.Ids[0]);
             }
@@ -666,7 +665,7 @@ namespace dalroTo
                 e.NodeResponse.Node.children = new List<Jnode>();
                 List<Jnode> oldToJnodeList = ToJnodeList;
                 ToJnodeList = e.NodeResponse.Node.children;
-                NodesRequest nodesr2 = new NodesRequest()
+                NodesRequest childrequest = new NodesRequest()
                 {
                     Ids = new List<string>() { e.NodeResponse.Node.id },
                     StartIndex = 0,
@@ -677,16 +676,16 @@ namespace dalroTo
                 };
                 if ((e.NodeResponse.Node.id.StartsWith("W") || e.NodeResponse.Node.id.StartsWith("F")) && e.Request.Ids[e.Request.Ids.Count - 1].StartsWith("S"))
                 {
-                    nodesr2.Ids.Add(e.Request.Ids[e.Request.Ids.Count - 1]);
+                    childrequest.Ids.Add(e.Request.Ids[e.Request.Ids.Count - 1]);
                 }
                 if (e.Request.ResponseProperties != null)
                 {
                     if (e.Request.ResponseProperties.ContainsKey("RouteRequestIds"))
                     {
-                        nodesr2.Ids = new List<string>(e.Request.Ids);
+                        childrequest.Ids = new List<string>(e.Request.Ids);
                     }
                 }
-                StartEnumeratorRequest((selveLix.ISiteEnumerator)sender, nodesr2);
+                StartEnumeratorRequest((selveLix.ISiteEnumerator)sender, childrequest);
                 ToJnodeList = oldToJnodeList;
             }
         }

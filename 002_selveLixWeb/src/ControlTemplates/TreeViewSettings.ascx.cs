@@ -197,7 +197,7 @@ namespace dalroTo.ControlTemplates
         #region Events
 
         /// <summary>
-        /// Createing the dialogue controls
+        /// Creating the dialogue controls
         /// </summary>
         protected override void CreateChildControls()
         {
@@ -1706,37 +1706,37 @@ namespace dalroTo.ControlTemplates
 
         protected string GetRootURL()
         {
-            string wapp = this.Context.Request.Url.AbsoluteUri;
-            int p = wapp.IndexOf("/", 10);
-            return wapp.Substring(0, p);
+            string url = this.Context.Request.Url.AbsoluteUri;
+            int p = url.IndexOf("/", 10);
+            return url.Substring(0, p);
         }
 
-        protected void AddSubWebsToList(SPWeb xWeb, int indent)
+        protected void AddSubWebsToList(SPWeb web, int indent)
         {
             //Check Security Option
-            if (!xWeb.DoesUserHavePermissions(SPBasePermissions.ManagePermissions))
+            if (!web.DoesUserHavePermissions(SPBasePermissions.ManagePermissions))
                 return;
 
             //Build String with Indent
-            string str1 = "..";
+            string indentText = "..";
             for (int i = 1; i <= indent; i++)
             {
-                str1 += "..";
+                indentText += "..";
             }
-            str1 += " ";
+            indentText += " ";
 
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
-                using (SPSite curSite = new SPSite(xWeb.Site.ID))
+                using (SPSite curSite = new SPSite(web.Site.ID))
                 {
-                    using (SPWeb curWeb = curSite.OpenWeb(xWeb.ID))
+                    using (SPWeb curWeb = curSite.OpenWeb(web.ID))
                     {
                         foreach (SPWeb subWeb in curWeb.Webs)
                         {
                             //Check Security Option
                             if (subWeb.DoesUserHavePermissions(SPBasePermissions.ManagePermissions))
                             {
-                                lbRootWeb.Items.Add(new ListItem(str1 + subWeb.Title, subWeb.ServerRelativeUrl));
+                                lbRootWeb.Items.Add(new ListItem(indentText + subWeb.Title, subWeb.ServerRelativeUrl));
 
                                 AddSubWebsToList(subWeb, indent + 1);
                             }
