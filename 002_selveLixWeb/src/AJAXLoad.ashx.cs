@@ -155,9 +155,9 @@ namespace dalroTo
 
         private string GetRootURL()
         {
-            var SearchURL = HttpContext.Current.Request.Url.AbsoluteUri;
-            var index = SearchURL.IndexOf("/", 9);
-            var result = SearchURL.Substring(0, index);
+            var url = HttpContext.Current.Request.Url.AbsoluteUri;
+            var index = url.IndexOf("/", 9);
+            var result = url.Substring(0, index);
             return result;
         }
 

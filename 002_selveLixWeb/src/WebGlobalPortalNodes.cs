@@ -23,7 +23,7 @@ namespace dalroTo
 		}
 		private void AddNode(SiteMapNode node, List<Jnode> tolist)
 		{
-			var nodex = new Jnode
+			var jnode = new Jnode
 			{
 				id = node.Key.GetHashCode().ToString("x8"),
 				title = node.Title,
@@ -33,10 +33,10 @@ namespace dalroTo
 
 			if (node.HasChildNodes)
 			{
-				nodex.children = AddNodes(node.ChildNodes);
+				jnode.children = AddNodes(node.ChildNodes);
 			}
 
-			tolist.Add(nodex);
+			tolist.Add(jnode);
 		}
 		private List<Jnode> AddNodes(SiteMapNodeCollection nodes)
 		{

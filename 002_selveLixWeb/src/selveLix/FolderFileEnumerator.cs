@@ -40,24 +40,24 @@ namespace selveLix
 
                 if (Request.Ids.Count > 0 && Request.ProviderInternalObject == null)
                 {
-                    var uid = Request.Ids[0].Substring(1);
+                    var folderid = Request.Ids[0].Substring(1);
 
-                    string ws = "";
+                    string webid = "";
                     for (int i = 0; i < Request.Ids.Count; i++)
                         if (Request.Ids[i].StartsWith("W"))
                         {
-                            ws = Request.Ids[i].Substring(1);
+                            webid = Request.Ids[i].Substring(1);
                             break;
                         }
 
-                    if (String.IsNullOrEmpty(ws))
-                        ws = Request.Ids[Request.Ids.Count - 1].Substring(33, 32);
+                    if (String.IsNullOrEmpty(webid))
+                        webid = Request.Ids[Request.Ids.Count - 1].Substring(33, 32);
 
-                    var sid = Request.Ids[Request.Ids.Count - 1].Substring(1, 32);
+                    var siteid = Request.Ids[Request.Ids.Count - 1].Substring(1, 32);
 
-                    var site = SiteCache.GetCachedSite(sid);
-                    web = SiteCache.GetCachedWeb(sid + ws);
-                    var folder = web.GetFolder(new Guid(uid));
+                    var site = SiteCache.GetCachedSite(siteid);
+                    web = SiteCache.GetCachedWeb(siteid + webid);
+                    var folder = web.GetFolder(new Guid(folderid));
 
                     selectedSiteUrl = site.MakeFullUrl("/");
                     selectedWebUrl = web.Url;

@@ -80,8 +80,8 @@ namespace selveLix
                 {
                     try
                     {
-                        var sstart = co.configh.ExcludeFilterURL.Substring(7);
-                        var Regex = new System.Text.RegularExpressions.Regex(sstart, RegexOptions.Multiline);
+                        var pattern = co.configh.ExcludeFilterURL.Substring(7);
+                        var Regex = new System.Text.RegularExpressions.Regex(pattern, RegexOptions.Multiline);
                         if (Regex.IsMatch(url))
                         {
                             return;
@@ -107,8 +107,8 @@ namespace selveLix
                 {
                     try
                     {
-                        var sstart = co.configh.ExcludeFilter.Substring(7);
-                        var Regex = new System.Text.RegularExpressions.Regex(sstart, RegexOptions.Multiline);
+                        var pattern = co.configh.ExcludeFilter.Substring(7);
+                        var Regex = new System.Text.RegularExpressions.Regex(pattern, RegexOptions.Multiline);
                         if (Regex.IsMatch(init.title))
                         {
                             return;
