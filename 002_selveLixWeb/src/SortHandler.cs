@@ -43,11 +43,11 @@ namespace dalroTo
             StateSave = SSave;
             StateReadonly = Sreadonly;
 
-            // CQ WebPart Admin Settings Override States
+            // WebPart Admin Settings Override States
             WebPartContext = _WebPart; // Priority To: Save Per User Per WebPart as safe fallback
             if (StateSave == 2 || StateSave == 3) WebPartContext = "AllWebParts";
             if (StateSave == 4) WebPartContext = "NONE";
-            // CQ WebPart User Settings Override States
+            // WebPart User Settings Override States
             UserContext = _User; // Priority To: Save Per User Per WebPart as safe fallback
             if (StateSave == 1 || StateSave == 3) UserContext = "AllUsers";
             if (StateSave == 4)
@@ -155,8 +155,8 @@ namespace dalroTo
         {
             if (StateSave == 4 || StateReadonly)
             {
-                // CQ WebPart Save Nodes NONE
-                // CQ WebPart Readonly === true
+                // WebPart Save Nodes NONE
+                // WebPart Readonly === true
                 return;
             }
             AddRemove(Node, data);
