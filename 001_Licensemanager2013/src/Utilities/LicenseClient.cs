@@ -20,18 +20,18 @@ class LicenseClient
             myRequest.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1) Client/1.0";
             myRequest.ContentLength = myobj.Length;
             myRequest.Timeout = 30000;
-            System.IO.Stream stream = myRequest.GetRequestStream();
-            stream.Write(myobj, 0, myobj.Length);
-            stream.Close();
+            using (System.IO.Stream stream = myRequest.GetRequestStream())
+                stream.Write(myobj, 0, myobj.Length);
 
             // Get response
-            HttpWebResponse myResponse = (HttpWebResponse)myRequest.GetResponse();
-            System.IO.Stream responseStream = myResponse.GetResponseStream();
-            System.IO.StreamReader myreader = new System.IO.StreamReader(responseStream);
-            string myresponse = myreader.ReadToEnd();
-            myResponse.Close();
+            using (HttpWebResponse myResponse = (HttpWebResponse)myRequest.GetResponse())
+            using (System.IO.Stream responseStream = myResponse.GetResponseStream())
+            using (System.IO.StreamReader myreader = new System.IO.StreamReader(responseStream))
+            {
+                string myresponse = myreader.ReadToEnd();
 
-            return Serialization.GetMessageInObject(myresponse);
+                return Serialization.GetMessageInObject(myresponse);
+            }
         }
         catch { throw; }
     }
