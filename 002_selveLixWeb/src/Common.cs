@@ -223,7 +223,7 @@ namespace dalroTo
 			if (!String.IsNullOrEmpty(CurrentFolderPath))
 			{
 				int n = CurrentFolderPath.IndexOf(testvalue);
-				if (n == 0)
+				if (n == 0 && (CurrentFolderPath.Length == testvalue.Length || CurrentFolderPath[testvalue.Length] == '/'))
 				{
 					if (CurrentFolderPath.Length == testvalue.Length)
 					{

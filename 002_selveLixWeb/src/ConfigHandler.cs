@@ -970,7 +970,7 @@ namespace dalroTo
 
                 ElevatedWeb.AllowUnsafeUpdates = false;
             }
-            catch { }
+            catch { throw; }
         }
 
         public void WriteConfig(bool elevated)
@@ -1002,6 +1002,7 @@ namespace dalroTo
             catch
             {
                 ReadConfig();
+                throw;
             }
         }
 
@@ -1237,7 +1238,7 @@ namespace dalroTo
                 }
 
             }
-            catch
+            catch (ArgumentException)
             {
                 ElevatedWeb.AllowUnsafeUpdates = true;
                 Guid newGuid = ElevatedWeb.Lists.Add(ConfigListName, "", SPListTemplateType.GenericList);

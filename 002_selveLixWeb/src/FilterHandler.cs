@@ -189,7 +189,7 @@ namespace dalroTo
 											MyCollection[1].Delete();
 										}
 									}
-									catch { }
+									catch { if (i == 10) { GetCache(); throw; } }
 									ElevatedWeb.AllowUnsafeUpdates = false;
 								}
 								else
@@ -307,7 +307,7 @@ namespace dalroTo
 
 				return MyFilterList;
 			}
-			catch
+			catch (ArgumentException)
 			{
 				ElevatedWeb.AllowUnsafeUpdates = true;
 				Guid newList = ElevatedWeb.Lists.Add(FilterListName, "", SPListTemplateType.GenericList);

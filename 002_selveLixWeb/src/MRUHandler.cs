@@ -314,7 +314,7 @@ namespace dalroTo
 				}
 				return mRUList;
 			}
-			catch
+			catch (ArgumentException)
 			{
 				// First we should change AllowUnsafeUpdates in the failsafe approach
 				ElevatedWeb.AllowUnsafeUpdates = true;

@@ -200,7 +200,7 @@ namespace dalroTo
 
                                         GetCache();
                                         SortCache.UnionWith(newItems);
-                                        SetData(Node, data);
+                                        foreach (string newNode in newItems) SetData(newNode, data);
                                         string UpdatedNewItems = GetHashSetToString();
                                         item["Node"] = UpdatedNewItems;
                                         try
@@ -214,14 +214,14 @@ namespace dalroTo
                                                 listItems[1].Delete();
                                             }
                                         }
-                                        catch { }
+                                        catch { if (loopCount == 10) { GetCache(); throw; } }
                                         webElevated.AllowUnsafeUpdates = false;
                                     }
                                     else
                                     {
                                         GetCache();
                                         SortCache.UnionWith(newItems);
-                                        SetData(Node, data);
+                                        foreach (string newNode in newItems) SetData(newNode, data);
                                         SPList oList = EnsureSortList(webElevated);
 
                                         webElevated.AllowUnsafeUpdates = true;
@@ -384,7 +384,7 @@ namespace dalroTo
                 }
                 return oList;
             }
-            catch
+            catch (ArgumentException)
             {
                 // instantiate list
                 ElevatedWeb.AllowUnsafeUpdates = true;

@@ -294,7 +294,8 @@ namespace dalroTo
             {
                 SPSecurity.CodeToRunElevated settingssite = null;
 
-                string _prop = GetPropertyValue(ref prop, propname);
+                string _prop = "init";
+                _prop = GetPropertyValue(ref _prop, propname);
 
                 if (!string.IsNullOrEmpty(_prop))
                 {
@@ -328,7 +329,6 @@ namespace dalroTo
             if (prop == "init")
             {
                 string _prop = "";
-                prop = _prop;
 
                 SPSecurity.CodeToRunElevated settingssite = delegate ()
                 {

@@ -48,6 +48,7 @@ namespace dalroTo
             }
             catch
             {
+                throw;
             }
         }
         public string GetConfig(string method, string id)
@@ -64,6 +65,7 @@ namespace dalroTo
             }
             catch
             {
+                throw;
             }
             return config;
         }
@@ -124,6 +126,7 @@ namespace dalroTo
             }
             catch
             {
+                throw;
             }
         }
         private string AddToSortString(string sortstring, string stringtoadd)
@@ -168,6 +171,7 @@ namespace dalroTo
             }
             catch
             {
+                throw;
             }
         }
         #endregion
@@ -294,30 +298,36 @@ namespace dalroTo
             co.cult = co.thisweb.Locale;
             if (!string.IsNullOrEmpty(co.configh.TopNode)) initdepth = 1;
             jnodes = new List<Jnode>();
-            if (nodes == "0" && !string.IsNullOrEmpty(co.configh.TopNode))
+            try
             {
-                jnode = CreateTopRootNode();
-                jnodes.Add(jnode);
-                if (!co.configh.TopNodeClosed && co.mruh.IsNodeInMRUList("toproot"))
+                if (nodes == "0" && !string.IsNullOrEmpty(co.configh.TopNode))
                 {
-                    jnode.state = 2;
-                    jnode.children = new List<Jnode>();
-                    this.ToJnodeList = jnode.children;
+                    jnode = CreateTopRootNode();
+                    jnodes.Add(jnode);
+                    if (!co.configh.TopNodeClosed && co.mruh.IsNodeInMRUList("toproot"))
+                    {
+                        jnode.state = 2;
+                        jnode.children = new List<Jnode>();
+                        this.ToJnodeList = jnode.children;
+                        TreeNeeded();
+                    }
+                }
+                else if (nodes == "0" || nodes.StartsWith("toproot"))
+                {
+                    if (nodes.StartsWith("toproot")) co.mruh.AddToMRUList("toproot");
+                    this.ToJnodeList = jnodes;
+                    TreeNeeded();
+                }
+                else
+                {
+                    this.ToJnodeList = jnodes;
                     TreeNeeded();
                 }
             }
-            else if (nodes == "0" || nodes.StartsWith("toproot"))
+            finally
             {
-                if (nodes.StartsWith("toproot")) co.mruh.AddToMRUList("toproot");
-                this.ToJnodeList = jnodes;
-                TreeNeeded();
+                co.Cleanup();
             }
-            else
-            {
-                this.ToJnodeList = jnodes;
-                TreeNeeded();
-            }
-            co.Cleanup();
             return jnodes;
         }
         private void TreeNeeded()
@@ -533,6 +543,8 @@ namespace dalroTo
                         sitesenumerator = new SiteEnumeratorFarm();
                     }
                 }
+                // Without access to the root web or with an unknown mode there is nothing to list
+                if (sitesenumerator == null) return;
                 sitesenumerator.SiteNodeEvent += new EventHandler<SiteNodeEventArgs>(sites_SiteNodeEvent);
                 StartEnumeratorRequest(sitesenumerator, nodesr);
                 sitesenumerator.Cleanup();                 

@@ -164,11 +164,15 @@ namespace Web.Tests
             var sort = (SortHandler)SortHandlerFactory.GetSortHandler(SiteId, wp, "alice", 0, false);
             sort.AddToSortList("ROOT", "W3/W1/W2");
             sort.AddToSortList("W1", "F1/F2");
+            sort.AddToSortList("W2;W3", "F3/F4");
             sort.Refresh();
 
             var order = new List<string>();
             sort.GetSortList("ROOT", order);
             Assert.Equal(new[] { "W3", "W1", "W2" }, order);
+            order.Clear();
+            sort.GetSortList("W3", order);
+            Assert.Equal(new[] { "F3", "F4" }, order);
 
             sort.ClearAll();
             order.Clear();

@@ -92,6 +92,9 @@ namespace Web.Tests
             Assert.Equal(new[] { "HR", "IT", "Documents", "Tasks" }, Titles(root));
             Assert.Equal(1, root[2].state);
             Assert.Equal(new[] { "Reports", "welcome.docx" }, Titles(JNodes(Id(), Documents, depth)));
+
+            // a library that holds two folders and no file has nothing to open where only files are shown
+            Assert.Equal(0, JNodes(Id(), "0", Config("{\"RootListName\":\"Minutes\",\"ShowFileChildren\":true,\"ShowFolderChildren\":false}"), web: "/sites/team").Single().state);
         }
 
         [Fact]
@@ -170,6 +173,9 @@ namespace Web.Tests
 
             Get("admin", "/", "ClearSort?id=" + id);
             Assert.Equal(new[] { "HR", "IT", "Documents", "Tasks" }, Titles(JNodes(id, "0")));
+
+            // a sort node without its new place is refused
+            Assert.Throws<WebException>(() => Get("admin", "/", "Sort?id=" + id + "&node=0&sortnode=" + Tasks));
         }
 
         [Fact]
@@ -183,6 +189,10 @@ namespace Web.Tests
             Assert.Equal("Company", JNodes(id, "0").Single().title);
 
             Post("admin", "SetConfig", "{\"id\":\"" + id + "\",\"config\":{\"TopNode\":\"\"}}");
+            Assert.Equal(new[] { "HR", "IT", "Documents", "Tasks" }, Titles(JNodes(id, "0")));
+
+            // a user who may not change the list is refused, and the tree keeps the stored configuration
+            Assert.Throws<WebException>(() => Post("reader", "SetConfig", "{\"id\":\"" + id + "\",\"config\":{\"TopNode\":\"Company\"}}"));
             Assert.Equal(new[] { "HR", "IT", "Documents", "Tasks" }, Titles(JNodes(id, "0")));
         }
 

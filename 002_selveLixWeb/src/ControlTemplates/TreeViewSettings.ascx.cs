@@ -1687,6 +1687,8 @@ namespace dalroTo.ControlTemplates
         {    
             //Get Web Application
             SPSite curSite = SPControl.GetContextSite(this.Context);
+            // A site collection that an earlier call opened is released
+            if (selectedSite != null && selectedSite != curSite) selectedSite.Dispose();
 
             //Is Web-Application View
             if (lbRootCollection.SelectedValue != "0")
@@ -1699,6 +1701,7 @@ namespace dalroTo.ControlTemplates
                 if (!selectedRootWeb.DoesUserHavePermissions(SPBasePermissions.ManagePermissions))
                 {
                     //Fallback to current context
+                    if (selectedSite != curSite) selectedSite.Dispose();
                     selectedSite = SPControl.GetContextSite(this.Context);
                     selectedRootWeb = SPControl.GetContextWeb(this.Context);
                 }
@@ -1707,7 +1710,7 @@ namespace dalroTo.ControlTemplates
         protected string GetRootURL()
         {
             string url = this.Context.Request.Url.AbsoluteUri;
-            int p = url.IndexOf("/", 10);
+            int p = url.IndexOf("/", 8);
             return url.Substring(0, p);
         }
 
@@ -1769,6 +1772,8 @@ namespace dalroTo.ControlTemplates
                 if (splist.Hidden == false)
                     lbRootList.Items.Add(new ListItem(splist.Title, splist.ID.ToString()));
             }
+            // A web opened above is released
+            if (lbRootWeb.SelectedValue != "0" && lbRootWeb.SelectedValue != "1") selectedWeb.Dispose();
 
             if (SetSelected)
                 try

@@ -136,7 +136,6 @@ namespace selveLix
                 if (subfolder.Item != null)
                 {
                     subfolders++;
-                    break;
                 }
 
             if (SiteCache.configh.ShowFolderChildren && subfolders > 0)

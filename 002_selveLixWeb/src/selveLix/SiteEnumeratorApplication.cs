@@ -37,6 +37,7 @@ namespace selveLix
 
                         List<selveLix.NodeResponse> ResponseList = new List<selveLix.NodeResponse>();
                         foreach (Microsoft.SharePoint.SPSite site in webAppSites)
+                        using (site)
                         {
                             using (Microsoft.SharePoint.SPSite RelSite = new SPSite(site.ID, Microsoft.SharePoint.SPContext.Current.Site.Zone))
                             using (SPWeb ItemWeb = RelSite.RootWeb)
@@ -60,7 +61,6 @@ namespace selveLix
                                         sortindex = -1
                                     });
                             }
-                            site.Dispose();
                         }
                         ResponseList.Sort();
                         int Pos = 0;

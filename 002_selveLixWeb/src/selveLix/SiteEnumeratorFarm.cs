@@ -36,6 +36,7 @@ namespace selveLix
                             {
                                 var Sites = farmwebapp.Sites;
                                 foreach (SPSite site in Sites)
+                                using (site)
                                 {
                                     using (var elevsite = new SPSite(site.ID, SPContext.Current.Site.Zone))
                                     {
@@ -63,7 +64,6 @@ namespace selveLix
                                             }
                                         }
                                     }
-                                    site.Dispose();
                                 }
                             }
                         }
