@@ -152,7 +152,7 @@ test('the embed code shows the tree in a frame sized to it', async () => {
     for (let i = 0; i < 20; i++) {
         await page.setContent('<html><body>' + code + '</body></html>');
         frame = page.frameLocator('iframe');
-        await frame.locator('.jalneraNavTVTB, .jalneraNavTV').first().waitFor();
+        await frame.locator('[id^="TVMain"]').waitFor({ state: 'attached' });
         if (await frame.locator('.jalneraNavTV').count()) break;
     }
     const height = () => page.evaluate(() => document.querySelector('iframe').style.height);
